@@ -1,0 +1,65 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Autodesk.AutoCAD.Underlay
+{
+    internal class LayerListView : Autodesk.AutoCAD.Internal.Forms.ExListView
+    {
+        private bool b_IsDragging;
+        private int _height = -1;
+
+        public int HeaderHeight
+        {
+            get
+            {
+                if (_height < 0)
+                {
+                    _height = 0;
+                    if (Columns.Count > 0)
+                    {
+                        _height = GetColumnHeaderRect(0).Height;
+                    }
+                }
+                return _height;
+            }
+        }
+
+        public Rectangle GetColumnHeaderRect(int index)
+        {
+            Rectangle rc = new Rectangle();
+            if (GetColumnHeaderRect(index, ref rc))
+            {
+                return rc;
+            }
+            return new Rectangle(0, 0, 0, 0);
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+            {
+                b_IsDragging = true;
+            }
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+            {
+                b_IsDragging = false;
+            }
+            base.OnMouseUp(e);
+        }
+
+        protected override void OnItemCheck(ItemCheckEventArgs ice)
+        {
+            if (b_IsDragging)
+            {
+                ice.NewValue = ice.CurrentValue;
+                return;
+            }
+            base.OnItemCheck(ice);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Autodesk.AutoCAD.Underlay.PdfImport.Converters
+{
+    public class ImportLayerHandlingToBooleanConverter : EnumToBooleanConverter<ImportLayerHandling>
+    { }
+}

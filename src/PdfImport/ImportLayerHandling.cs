@@ -1,0 +1,10 @@
+namespace Autodesk.AutoCAD.Underlay.PdfImport
+{
+    public enum ImportLayerHandling
+    {
+        kCreateObjectLayers,
+        kUseCurrentLayer,
+        kUsePdfLayers,
+        kInit = kUseCurrentLayer
+    }
+}

@@ -1,0 +1,9 @@
+namespace Autodesk.AutoCAD.Underlay
+{
+    internal enum PromptTypeOptions
+    {
+        InsertionPoint,
+        ScaleFactor,
+        RotationFactor
+    }
+}
