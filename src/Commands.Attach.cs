@@ -1,11 +1,8 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
 
-using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.ApplicationServices;
 
 namespace Autodesk.AutoCAD.Underlay {
     using A = ApplicationServices.Application;
