@@ -10,16 +10,14 @@ namespace Autodesk.AutoCAD.ApplicationServices
 {
     public sealed class Document
     {
-        internal Document(Database database, string name)
+        internal Document(Database database)
         {
             Database = database;
-            Name = name;
-            Editor = new Editor(this);
+            Editor = new Editor();
         }
 
         public Database Database { get; }
         public Editor Editor { get; }
-        public string Name { get; }
         public DatabaseServices.TransactionManager TransactionManager => Database.TransactionManager;
     }
 
@@ -39,7 +37,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
 
         public bool IsApplicationContext => false;
-        public int Count => Current == null ? 0 : 1;
     }
 
     public interface IConfigurationSection : IDisposable
@@ -79,23 +76,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public static class Application
     {
-        public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
-        public static Windows.Window MainWindow => Core.Application.MainWindow;
-        public static UserConfigurationManager UserConfigurationManager => Core.Application.UserConfigurationManager;
-        public static object GetSystemVariable(string name) => Core.Application.GetSystemVariable(name);
-        public static void SetSystemVariable(string name, object value) => Core.Application.SetSystemVariable(name, value);
-        public static DialogResult ShowModalDialog(Form formToShow) => Core.Application.ShowModalDialog(formToShow);
-        public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow) => Core.Application.ShowModalDialog(owner, formToShow);
-        public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
-        public static void InvokeHelp(string helpFile, string helpTopic) => Core.Application.InvokeHelp(helpFile, helpTopic);
-        public static void UpdateScreen() => Core.Application.UpdateScreen();
-    }
-}
-
-namespace Autodesk.AutoCAD.ApplicationServices.Core
-{
-    public static class Application
-    {
         private static readonly Dictionary<string, object> s_variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
             { "CPROFILE", "<<Unnamed Profile>>" },
@@ -105,15 +85,11 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             { "MEASUREMENT", (short)0 },
         };
 
-        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
-        public static Windows.Window MainWindow { get; } = new Windows.Window();
-        public static UserConfigurationManager UserConfigurationManager { get; } = new UserConfigurationManager();
+        public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
 
-        // Integer variables are boxed as short; INSUNITS is the drawing's.
+        // Integer variables are boxed as short.
         public static object GetSystemVariable(string name)
         {
-            if (string.Equals(name, "INSUNITS", StringComparison.OrdinalIgnoreCase))
-                return (short)DocumentManager.MdiActiveDocument.Database.Insunits;
             if (!s_variables.TryGetValue(name, out object value))
                 throw new Runtime.Exception(ErrorStatus.InvalidInput);
             return value;
@@ -121,21 +97,28 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static void SetSystemVariable(string name, object value)
         {
-            if (string.Equals(name, "INSUNITS", StringComparison.OrdinalIgnoreCase))
-                DocumentManager.MdiActiveDocument.Database.Insunits = (UnitsValue)Convert.ToInt32(value);
-            else if (!s_variables.ContainsKey(name))
+            if (!s_variables.ContainsKey(name))
                 throw new Runtime.Exception(ErrorStatus.InvalidInput);
-            else
-                s_variables[name] = value is string ? value : (object)Convert.ToInt16(value);
+            s_variables[name] = value is string ? value : (object)Convert.ToInt16(value);
         }
 
         internal static void SetTitled(bool titled) => s_variables["DWGTITLED"] = (short)(titled ? 1 : 0);
 
         public static DialogResult ShowModalDialog(Form formToShow) => formToShow.ShowDialog();
         public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow) => formToShow.ShowDialog(owner);
+        public static void InvokeHelp(string helpFile, string helpTopic) => Editor.Write("\nHelp: " + (helpTopic ?? helpFile) + "\n");
+    }
+}
+
+namespace Autodesk.AutoCAD.ApplicationServices.Core
+{
+    public static class Application
+    {
+        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
+        public static Windows.Window MainWindow { get; } = new Windows.Window();
+        public static UserConfigurationManager UserConfigurationManager { get; } = new UserConfigurationManager();
 
         public static void ShowAlertDialog(string message) => Editor.Write("\n" + message + "\n");
-        public static void InvokeHelp(string helpFile, string helpTopic) => Editor.Write("\nHelp: " + (helpTopic ?? helpFile) + "\n");
 
         // Nothing is drawn: the drawing is only in memory.
         public static void UpdateScreen() { }

@@ -112,7 +112,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public TransactionManager TransactionManager { get; }
         public ObjectId NamedObjectsDictionaryId { get; }
         public ObjectId CurrentSpaceId { get; }
-        public string Filename { get; internal set; } = "";
+        public string Filename { get; internal set; }   // null while the drawing is untitled
         public UnitsValue Insunits { get; set; } = UnitsValue.Inches;
         public Vector3d Ucsxdir { get; set; } = Vector3d.XAxis;
         public Vector3d Ucsydir { get; set; } = Vector3d.YAxis;

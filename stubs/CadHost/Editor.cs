@@ -1,6 +1,5 @@
 // Stand-in for the CAD host's editor: prompts on the console, typed answers read line by line from Console.In.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -14,7 +13,7 @@ namespace Autodesk.AutoCAD.EditorInput
 {
     public enum PromptStatus { None = 5000, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
     public enum SamplerStatus { OK, NoChange, Cancel }
-    public enum CursorType { Crosshair, RubberBand }
+    public enum CursorType { RubberBand = 1 }
 
     [Flags]
     public enum UserInputControls
@@ -23,26 +22,20 @@ namespace Autodesk.AutoCAD.EditorInput
         NoNegativeResponseAccepted = 64, Accept3dCoordinates = 128, AnyBlankTerminatesInput = 512
     }
 
-    public class Keyword
+    internal sealed class Keyword
     {
-        internal Keyword(string globalName, string localName, string displayName)
-        { GlobalName = globalName; LocalName = localName; DisplayName = displayName; }
-        public string GlobalName { get; }
-        public string LocalName { get; }
-        public string DisplayName { get; }
+        internal Keyword(string globalName, string localName) { GlobalName = globalName; LocalName = localName; }
+        internal string GlobalName { get; }
+        internal string LocalName { get; }
     }
 
-    public class KeywordCollection : IEnumerable<Keyword>
+    public class KeywordCollection
     {
         private readonly List<Keyword> m_list = new List<Keyword>();
         private string m_default;
 
-        public int Count => m_list.Count;
-        public Keyword this[int index] => m_list[index];
-        public void Add(string globalName) => Add(globalName, globalName, globalName);
-        public void Add(string globalName, string localName) => Add(globalName, localName, localName);
-        public void Add(string globalName, string localName, string displayName) => m_list.Add(new Keyword(globalName, localName, displayName));
-        public void Clear() => m_list.Clear();
+        internal int Count => m_list.Count;
+        internal void Add(string globalName, string localName) => m_list.Add(new Keyword(globalName, localName));
 
         // The global name of the default keyword (set by global or local name).
         public string Default
@@ -51,7 +44,7 @@ namespace Autodesk.AutoCAD.EditorInput
             set => m_default = value == null ? null : (Find(value, out bool _)?.GlobalName ?? value);
         }
 
-        internal string Display => "[" + string.Join("/", m_list.Select(k => k.DisplayName)) + "]";
+        internal string Display => "[" + string.Join("/", m_list.Select(k => k.LocalName)) + "]";
 
         // Exact name first (local or global, any case), then a unique prefix.
         internal Keyword Find(string text, out bool ambiguous)
@@ -66,30 +59,24 @@ namespace Autodesk.AutoCAD.EditorInput
             ambiguous = hits.Count > 1;
             return hits.Count == 1 ? hits[0] : null;
         }
-
-        public IEnumerator<Keyword> GetEnumerator() => m_list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => m_list.GetEnumerator();
     }
 
     public abstract class PromptOptions
     {
         protected PromptOptions(string message) { Message = message; }
-        protected PromptOptions(string messageAndKeywords, string globalKeywords) { SetMessageAndKeywords(messageAndKeywords, globalKeywords); }
+        protected PromptOptions(string messageAndKeywords, string globalKeywords) : this(messageAndKeywords) { SetKeywords(globalKeywords); }
 
-        public string Message { get; set; }
+        internal string Message { get; }
         public KeywordCollection Keywords { get; } = new KeywordCollection();
-        public bool AppendKeywordsToMessage { get; set; } = true;
 
         // The message may show the keywords as [Local1/Local2]; they pair in order with the global names.
-        public void SetMessageAndKeywords(string messageAndKeywords, string globalKeywords)
+        private void SetKeywords(string globalKeywords)
         {
-            Message = messageAndKeywords;
-            Keywords.Clear();
             string[] globals = (globalKeywords ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string[] locals = new string[0];
-            int open = messageAndKeywords.IndexOf('['), close = messageAndKeywords.IndexOf(']');
+            int open = Message.IndexOf('['), close = Message.IndexOf(']');
             if (open >= 0 && close > open)
-                locals = messageAndKeywords.Substring(open + 1, close - open - 1).Split('/').Select(s => s.Trim()).ToArray();
+                locals = Message.Substring(open + 1, close - open - 1).Split('/').Select(s => s.Trim()).ToArray();
             for (int i = 0; i < globals.Length; i++)
                 Keywords.Add(globals[i], i < locals.Length && locals[i].Length > 0 ? locals[i] : globals[i]);
         }
@@ -102,9 +89,9 @@ namespace Autodesk.AutoCAD.EditorInput
             get
             {
                 string text = Message ?? "";
-                if (Keywords.Count > 0 && AppendKeywordsToMessage && !text.Contains("["))
+                if (Keywords.Count > 0 && !text.Contains("["))
                     text = text.TrimEnd(' ', ':') + " " + Keywords.Display;
-                string dflt = Keywords.Default != null ? Keywords.Find(Keywords.Default, out bool _)?.DisplayName ?? Keywords.Default : DefaultText;
+                string dflt = Keywords.Default != null ? Keywords.Find(Keywords.Default, out bool _)?.LocalName ?? Keywords.Default : DefaultText;
                 if (dflt != null && !text.Contains("<"))
                     text = text.TrimEnd(' ', ':') + " <" + dflt + ">";
                 return text.TrimEnd(' ').EndsWith(":", StringComparison.Ordinal) ? text.TrimEnd(' ') + " " : text.TrimEnd(' ') + ": ";
@@ -123,60 +110,19 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class PromptKeywordOptions : PromptOptions
     {
-        public PromptKeywordOptions(string message) : base(message) { }
         public PromptKeywordOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
-        public bool AllowNone { get; set; }
-        internal override bool NoneAccepted => AllowNone;
     }
 
-    public abstract class PromptNumericalOptions : PromptOptions
+    public class PromptIntegerOptions : PromptOptions
     {
-        protected PromptNumericalOptions(string message) : base(message) { }
-        public bool AllowNone { get; set; }
+        public PromptIntegerOptions(string message) : base(message) { }
         public bool AllowZero { get; set; } = true;
         public bool AllowNegative { get; set; } = true;
         public bool UseDefaultValue { get; set; }
-        internal override bool NoneAccepted => AllowNone;
-
-        internal string Check(double value)
-        {
-            if (!AllowZero && value == 0)
-                return "Value must be nonzero.";
-            if (!AllowNegative && value < 0)
-                return "Value must be positive.";
-            return null;
-        }
-    }
-
-    public class PromptIntegerOptions : PromptNumericalOptions
-    {
-        public PromptIntegerOptions(string message) : base(message) { }
         public int DefaultValue { get; set; }
         public int LowerLimit { get; set; } = int.MinValue;
         public int UpperLimit { get; set; } = int.MaxValue;
         internal override string DefaultText => UseDefaultValue ? DefaultValue.ToString(CultureInfo.InvariantCulture) : null;
-    }
-
-    public class PromptDoubleOptions : PromptNumericalOptions
-    {
-        public PromptDoubleOptions(string message) : base(message) { }
-        public double DefaultValue { get; set; }
-        internal override string DefaultText => UseDefaultValue ? DefaultValue.ToString(CultureInfo.InvariantCulture) : null;
-    }
-
-    public class PromptDistanceOptions : PromptDoubleOptions
-    {
-        public PromptDistanceOptions(string message) : base(message) { }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
-    }
-
-    public class PromptAngleOptions : PromptDoubleOptions
-    {
-        public PromptAngleOptions(string message) : base(message) { }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
-        internal override string DefaultText => UseDefaultValue ? (DefaultValue * 180.0 / Math.PI).ToString(CultureInfo.InvariantCulture) : null;
     }
 
     public class PromptPointOptions : PromptOptions
@@ -184,40 +130,20 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptPointOptions(string message) : base(message) { }
         public PromptPointOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
         public bool AllowNone { get; set; }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
         internal override bool NoneAccepted => AllowNone;
-    }
-
-    public class PromptCornerOptions : PromptPointOptions
-    {
-        public PromptCornerOptions(string message, Point3d basePoint) : base(message) { BasePoint = basePoint; UseBasePoint = true; }
     }
 
     public class PromptEntityOptions : PromptOptions
     {
-        private readonly List<KeyValuePair<Type, bool>> m_allowed = new List<KeyValuePair<Type, bool>>();
-        private string m_reject = "Invalid selection.";
-
         public PromptEntityOptions(string message) : base(message) { }
-        public bool AllowNone { get; set; }
         public bool AllowObjectOnLockedLayer { get; set; }
-        public void SetRejectMessage(string message) => m_reject = message;
-        public void AddAllowedClass(Type type, bool exactMatch) => m_allowed.Add(new KeyValuePair<Type, bool>(type, exactMatch));
-        internal override bool NoneAccepted => AllowNone;
-        internal string RejectMessage => m_reject;
-
-        internal bool Allows(Type type) =>
-            m_allowed.Count == 0 || m_allowed.Any(a => a.Value ? type == a.Key : a.Key.IsAssignableFrom(type));
     }
 
     public class PromptSelectionOptions
     {
         public string MessageForAdding { get; set; }
-        public string MessageForRemoval { get; set; }
         public bool SingleOnly { get; set; }
         public bool RejectObjectsOnLockedLayers { get; set; }
-        public bool AllowDuplicates { get; set; }
     }
 
     public class PromptOpenFileOptions : PromptOptions
@@ -235,7 +161,6 @@ namespace Autodesk.AutoCAD.EditorInput
         internal PromptResult(PromptStatus status, string stringResult) { Status = status; StringResult = stringResult; }
         public PromptStatus Status { get; }
         public string StringResult { get; }
-        public override string ToString() => "(" + Status + "," + StringResult + ")";
     }
 
     public sealed class PromptPointResult : PromptResult
@@ -269,23 +194,18 @@ namespace Autodesk.AutoCAD.EditorInput
         public SelectionSet Value { get; }
     }
 
-    public sealed class SelectionSet : IEnumerable<ObjectId>
+    public sealed class SelectionSet
     {
         private readonly ObjectId[] m_ids;
         internal SelectionSet(IEnumerable<ObjectId> ids) { m_ids = ids.ToArray(); }
-        public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet(ids);
-        public int Count => m_ids.Length;
         public ObjectId[] GetObjectIds() => (ObjectId[])m_ids.Clone();
-        public IEnumerator<ObjectId> GetEnumerator() => ((IEnumerable<ObjectId>)m_ids).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => m_ids.GetEnumerator();
     }
 
-    // Keeps what the filter allows: DxfCode.Start names (wildcards, comma lists) combined by <and/<or/<not groups.
+    // Keeps what the filter allows: DxfCode.Start names (wildcards, comma lists), all of them or any within <or ... or>.
     public sealed class SelectionFilter
     {
         private readonly TypedValue[] m_values;
         public SelectionFilter(TypedValue[] value) { m_values = value ?? new TypedValue[0]; }
-        public TypedValue[] GetFilter() => (TypedValue[])m_values.Clone();
 
         internal bool Allows(string dxfName)
         {
@@ -314,13 +234,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 else if (tv.TypeCode == (int)DxfCode.Start)
                     results.Add(Internal.Utils.WcMatchEx(dxfName, text, true));
             }
-            switch (op)
-            {
-                case "or": return results.Any(r => r);
-                case "xor": return results.Count(r => r) == 1;
-                case "not": return !results.All(r => r);
-                default: return results.All(r => r);
-            }
+            return op == "or" ? results.Any(r => r) : results.All(r => r);
         }
     }
 
@@ -349,7 +263,6 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class JigPromptDistanceOptions : JigPromptGeometryOptions
     {
-        public JigPromptDistanceOptions(string message) : base(message) { }
         public JigPromptDistanceOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
         public double DefaultValue { get; set; }
     }
@@ -357,15 +270,7 @@ namespace Autodesk.AutoCAD.EditorInput
     public class JigPromptAngleOptions : JigPromptGeometryOptions
     {
         public JigPromptAngleOptions(string message) : base(message) { }
-        public JigPromptAngleOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
         public double DefaultValue { get; set; }
-    }
-
-    public class JigPromptStringOptions : JigPromptOptions
-    {
-        public JigPromptStringOptions(string message) : base(message) { }
-        public JigPromptStringOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
-        public string DefaultValue { get; set; }
     }
 
     // The jig's acquisitions read typed input; Editor.Drag reports the last one.
@@ -384,21 +289,14 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptDoubleResult AcquireDistance(JigPromptDistanceOptions options)
         {
             PromptDoubleResult r = Editor.AskDouble(options, false, (options.UserInputControls & UserInputControls.NoZeroResponseAccepted) == 0,
-                                                    (options.UserInputControls & UserInputControls.NoNegativeResponseAccepted) == 0, null);
+                                                    (options.UserInputControls & UserInputControls.NoNegativeResponseAccepted) == 0);
             Last = r;
             return r;
         }
 
         public PromptDoubleResult AcquireAngle(JigPromptAngleOptions options)
         {
-            PromptDoubleResult r = Editor.AskDouble(options, true, true, true, null);
-            Last = r;
-            return r;
-        }
-
-        public PromptResult AcquireString(JigPromptStringOptions options)
-        {
-            PromptResult r = Editor.AskString(options, true, null);
+            PromptDoubleResult r = Editor.AskDouble(options, true, true, true);
             Last = r;
             return r;
         }
@@ -414,7 +312,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         protected EntityJig(Entity entity) { Entity = entity; }
         protected Entity Entity { get; }
-        public Entity GetEntity() => Entity;
         protected internal abstract bool Update();
         internal override void Apply() => Update();
     }
@@ -428,13 +325,9 @@ namespace Autodesk.AutoCAD.EditorInput
     public sealed class Editor
     {
         private static bool s_atLineStart = true;
-        private readonly Document m_document;
         private ObjectId[] m_implied = new ObjectId[0];
 
-        internal Editor(Document document) { m_document = document; }
-
-        public Document Document => m_document;
-        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
+        internal Editor() { }
 
         // Writes to the command line; a leading "\n" only starts a new line when the current one has text.
         internal static void Write(string text)
@@ -449,7 +342,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 s_atLineStart = text[text.Length - 1] == '\n';
         }
 
-        // One typed line (echoed when input is redirected); null when the input ended or *Cancel* was typed.
+        // One typed line, echoed when input is redirected; null at the end of input.
         internal static string ReadRaw(string prompt)
         {
             Write(prompt);
@@ -461,6 +354,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return line;
         }
 
+        // The trimmed line; null when the input ended or *Cancel* was typed.
         internal static string ReadLine(string prompt)
         {
             string line = ReadRaw(prompt);
@@ -474,7 +368,6 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         public void WriteMessage(string message) => Write(message);
-        public void WriteMessage(string message, params object[] parameter) => Write(string.Format(CultureInfo.CurrentCulture, message, parameter));
 
         // The common loop: a keyword, Enter (default keyword, 'parse' of "", or None) or a value that 'parse' accepts (null error).
         private static PromptStatus Ask(PromptOptions options, Func<string, string> parse, out string keyword)
@@ -548,18 +441,13 @@ namespace Autodesk.AutoCAD.EditorInput
             return new PromptPointResult(st, kw, pt);
         }
 
-        internal static PromptDoubleResult AskDouble(PromptOptions options, bool angle, bool allowZero, bool allowNegative, double? dflt)
+        internal static PromptDoubleResult AskDouble(PromptOptions options, bool angle, bool allowZero, bool allowNegative)
         {
             double value = 0;
             PromptStatus st = Ask(options, s =>
             {
                 if (s.Length == 0)
-                {
-                    if (dflt == null)
-                        return "";
-                    value = dflt.Value;
-                    return null;
-                }
+                    return "";
                 if (!TryNumber(s, out value))
                     return angle ? "Requires valid numeric angle or second point." : "Requires numeric distance or second point.";
                 if (!allowZero && value == 0)
@@ -575,45 +463,24 @@ namespace Autodesk.AutoCAD.EditorInput
 
         internal static PromptResult AskString(PromptOptions options, bool allowSpaces, string dflt)
         {
-            string value = null;
-            while (true)
-            {
-                string line = ReadLine(options.PromptText);
-                if (line == null)
-                    return new PromptResult(PromptStatus.Cancel, null);
-                if (line.Length == 0 && options.Keywords.Default != null)
-                    return new PromptResult(PromptStatus.Keyword, options.Keywords.Default);
-                Keyword kw = line.Length == 0 ? null : options.Keywords.Find(line, out bool _);
-                if (kw != null)
-                    return new PromptResult(PromptStatus.Keyword, kw.GlobalName);
-                value = line.Length == 0 && dflt != null ? dflt : line;
-                if (!allowSpaces && value.Contains(" "))
-                    value = value.Substring(0, value.IndexOf(' '));
-                if (value.Length == 0 && options.NoneAccepted)
-                    return new PromptResult(PromptStatus.None, "");
-                return new PromptResult(PromptStatus.OK, value);
-            }
+            string line = ReadLine(options.PromptText);
+            if (line == null)
+                return new PromptResult(PromptStatus.Cancel, null);
+            if (line.Length == 0 && dflt != null)
+                line = dflt;
+            else if (!allowSpaces && line.Contains(" "))
+                line = line.Substring(0, line.IndexOf(' '));
+            return new PromptResult(PromptStatus.OK, line);
         }
 
-        public PromptResult GetString(string message) => GetString(new PromptStringOptions(message));
         public PromptResult GetString(PromptStringOptions options) =>
             AskString(options, options.AllowSpaces, options.UseDefaultValue ? options.DefaultValue : null);
-
-        public PromptResult GetKeywords(string message, params string[] globalKeywords)
-        {
-            PromptKeywordOptions options = new PromptKeywordOptions(message);
-            foreach (string k in globalKeywords)
-                options.Keywords.Add(k);
-            return GetKeywords(options);
-        }
 
         public PromptResult GetKeywords(PromptKeywordOptions options)
         {
             PromptStatus st = Ask(options, s => s.Length == 0 ? "" : "Invalid option keyword.", out string kw);
             return new PromptResult(st == PromptStatus.Keyword ? PromptStatus.OK : st, kw ?? "");
         }
-
-        public PromptIntegerResult GetInteger(string message) => GetInteger(new PromptIntegerOptions(message));
 
         public PromptIntegerResult GetInteger(PromptIntegerOptions options)
         {
@@ -629,34 +496,20 @@ namespace Autodesk.AutoCAD.EditorInput
                 }
                 if (!int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
                     return "Requires an integer value.";
-                string error = options.Check(value);
-                if (error == null && (value < options.LowerLimit || value > options.UpperLimit))
-                    error = string.Format(CultureInfo.InvariantCulture, "Value must be between {0} and {1}.", options.LowerLimit, options.UpperLimit);
-                return error;
+                if (!options.AllowZero && value == 0)
+                    return "Value must be nonzero.";
+                if (!options.AllowNegative && value < 0)
+                    return "Value must be positive.";
+                if (value < options.LowerLimit || value > options.UpperLimit)
+                    return string.Format(CultureInfo.InvariantCulture, "Value must be between {0} and {1}.", options.LowerLimit, options.UpperLimit);
+                return null;
             }, out string kw);
             return new PromptIntegerResult(st, kw, value);
         }
 
-        public PromptDoubleResult GetDouble(string message) => GetDouble(new PromptDoubleOptions(message));
-        public PromptDoubleResult GetDouble(PromptDoubleOptions options) =>
-            AskDouble(options, false, options.AllowZero, options.AllowNegative, options.UseDefaultValue ? options.DefaultValue : (double?)null);
-
-        public PromptDoubleResult GetDistance(string message) => GetDistance(new PromptDistanceOptions(message));
-        public PromptDoubleResult GetDistance(PromptDistanceOptions options) =>
-            AskDouble(options, false, options.AllowZero, options.AllowNegative, options.UseDefaultValue ? options.DefaultValue : (double?)null);
-
-        public PromptDoubleResult GetAngle(string message) => GetAngle(new PromptAngleOptions(message));
-        public PromptDoubleResult GetAngle(PromptAngleOptions options) =>
-            AskDouble(options, true, true, true, options.UseDefaultValue ? options.DefaultValue : (double?)null);
-
-        public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
         public PromptPointResult GetPoint(PromptPointOptions options) => AskPoint(options);
-        public PromptPointResult GetCorner(string message, Point3d basePoint) => GetCorner(new PromptCornerOptions(message, basePoint));
-        public PromptPointResult GetCorner(PromptCornerOptions options) => AskPoint(options);
 
-        // An entity typed by its handle (hex) or L for the last one.
-        public PromptEntityResult GetEntity(string message) => GetEntity(new PromptEntityOptions(message));
-
+        // An entity typed by its handle (hex) or L for the last one; Enter gives Error.
         public PromptEntityResult GetEntity(PromptEntityOptions options)
         {
             ObjectId id = ObjectId.Null;
@@ -667,20 +520,12 @@ namespace Autodesk.AutoCAD.EditorInput
                 if (empty)
                     return null;
                 id = FindEntity(s);
-                if (id.IsNull)
-                    return "*Invalid selection*\nExpects a handle or Last.";
-                if (!options.Allows(id.Object.GetType()))
-                    return options.RejectMessage;
-                return null;
+                return id.IsNull ? "*Invalid selection*\nExpects a handle or Last." : null;
             }, out string kw);
             if (st == PromptStatus.OK && empty)
-                st = options.AllowNone ? PromptStatus.None : PromptStatus.Error;
+                st = PromptStatus.Error;
             return new PromptEntityResult(st, kw, st == PromptStatus.OK ? id : ObjectId.Null);
         }
-
-        public PromptSelectionResult GetSelection() => GetSelection(new PromptSelectionOptions(), null);
-        public PromptSelectionResult GetSelection(SelectionFilter filter) => GetSelection(new PromptSelectionOptions(), filter);
-        public PromptSelectionResult GetSelection(PromptSelectionOptions options) => GetSelection(options, null);
 
         // Handles (or L) separated by spaces or commas, over lines until an empty one.
         public PromptSelectionResult GetSelection(PromptSelectionOptions options, SelectionFilter filter)
@@ -706,7 +551,7 @@ namespace Autodesk.AutoCAD.EditorInput
                     found++;
                     if (filter != null && !filter.Allows(id.ObjectClass.DxfName))
                         filtered++;
-                    else if (options.AllowDuplicates || !ids.Contains(id))
+                    else if (!ids.Contains(id))
                         ids.Add(id);
                 }
                 Write(string.Format(CultureInfo.InvariantCulture, "{0} found, {1} total\n", found, ids.Count));
@@ -724,7 +569,6 @@ namespace Autodesk.AutoCAD.EditorInput
                                   : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(m_implied));
 
         public void SetImpliedSelection(ObjectId[] selectedObjects) => m_implied = (ObjectId[])(selectedObjects ?? new ObjectId[0]).Clone();
-        public void SetImpliedSelection(SelectionSet selectionSet) => SetImpliedSelection(selectionSet?.GetObjectIds());
 
         // Sampler acquires one typed input, then Update (EntityJig) or WorldDraw (DrawJig); returns that input's status.
         public PromptResult Drag(Jig jig)

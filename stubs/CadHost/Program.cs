@@ -69,8 +69,8 @@ namespace CadHost
             Database db = new Database(true, false);
             if (drawingPath != null)
                 db.Filename = Path.GetFullPath(drawingPath);
-            Core.Application.SetTitled(drawingPath != null);
-            Core.Application.DocumentManager.Current = new Document(db, drawingPath != null ? Path.GetFileName(drawingPath) : "Drawing1.dwg");
+            Application.SetTitled(drawingPath != null);
+            Core.Application.DocumentManager.Current = new Document(db);
         }
 
         // Runs a plug-in or built-in command by name; the pick-first selection is cleared after it.

@@ -21,9 +21,9 @@ namespace Autodesk.Windows
     // Prints its title and texts on the command line instead of opening a window.
     public class TaskDialog
     {
+        private string m_instruction, m_content;
+
         public string WindowTitle { get; set; }
-        public string MainInstruction { get; set; }
-        public string ContentText { get; set; }
 
         // The source names a definitions set; the id one dialog of it; %Name% in its texts is substituted.
         public static TaskDialog CreateFromFile(string source, string id, Dictionary<string, string> substitutes)
@@ -31,26 +31,23 @@ namespace Autodesk.Windows
             if (!AcadTaskDialogs.Definitions.TryGetValue(id, out string[] texts) || source != AcadTaskDialogs.Source())
                 throw new ArgumentException("No task dialog " + id + " in " + source);
             Func<string, string> sub = t => substitutes == null ? t : substitutes.Aggregate(t, (s, kv) => s.Replace("%" + kv.Key + "%", kv.Value));
-            return new TaskDialog { WindowTitle = sub(texts[0]), MainInstruction = sub(texts[1]), ContentText = sub(texts[2]) };
+            return new TaskDialog { WindowTitle = sub(texts[0]), m_instruction = sub(texts[1]), m_content = sub(texts[2]) };
         }
 
         public void Show(IntPtr hwndOwner)
         {
-            Editor.Write("\n" + WindowTitle + ": " + MainInstruction + "\n");
-            if (!string.IsNullOrEmpty(ContentText))
-                Editor.Write(ContentText + "\n");
+            Editor.Write("\n" + WindowTitle + ": " + m_instruction + "\n" + m_content + "\n");
         }
     }
 
     // One axis of a scale factor: integers scaled by it stay integers.
     public struct ScaleFactor1D : IEquatable<ScaleFactor1D>
     {
-        public ScaleFactor1D(double value) { Value = value; }
-        public double Value { get; }
-        public int Scale(int value) => (int)Math.Round(value * Value, MidpointRounding.AwayFromZero);
+        internal ScaleFactor1D(double value) { Value = value; }
+        internal double Value { get; }
+        internal int Scale(int value) => (int)Math.Round(value * Value, MidpointRounding.AwayFromZero);
         public int Scale(int value, ScaleFactorAction action, ScaleFactorRounding rounding) => Scale(value);
         public static int operator *(int value, ScaleFactor1D factor) => factor.Scale(value);
-        public static int operator *(ScaleFactor1D factor, int value) => factor.Scale(value);
         public bool Equals(ScaleFactor1D other) => Value == other.Value;
         public override bool Equals(object obj) => obj is ScaleFactor1D f && Equals(f);
         public override int GetHashCode() => Value.GetHashCode();
@@ -59,7 +56,7 @@ namespace Autodesk.Windows
     public struct ScaleFactor2D : IEquatable<ScaleFactor2D>
     {
         public static readonly ScaleFactor2D One = new ScaleFactor2D(1.0, 1.0);
-        public ScaleFactor2D(double x, double y) { X = new ScaleFactor1D(x); Y = new ScaleFactor1D(y); }
+        internal ScaleFactor2D(double x, double y) { X = new ScaleFactor1D(x); Y = new ScaleFactor1D(y); }
         public ScaleFactor1D X { get; }
         public ScaleFactor1D Y { get; }
         public Size Scale(Size size) => new Size(X.Scale(size.Width), Y.Scale(size.Height));
@@ -190,7 +187,7 @@ namespace Autodesk.AutoCAD.Internal.Forms
         {
             Control focused = m_topics.Keys.OfType<Control>().FirstOrDefault(c => c.Focused);
             string topic = focused != null && !m_topics[focused].StartsWith("HID", StringComparison.Ordinal) ? HelpPrefix + m_topics[focused] : HelpTopic;
-            ApplicationServices.Core.Application.InvokeHelp(null, topic);
+            ApplicationServices.Application.InvokeHelp(null, topic);
         }
     }
 
