@@ -449,7 +449,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 if (s.Length == 0)
                     return "";
                 if (!TryNumber(s, out value))
-                    return angle ? "Requires valid numeric angle or second point." : "Requires numeric distance or second point.";
+                    return angle ? "Requires a numeric angle." : "Requires a numeric distance.";
                 if (!allowZero && value == 0)
                     return "Value must be nonzero.";
                 if (!allowNegative && value < 0)

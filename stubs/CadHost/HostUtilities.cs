@@ -81,9 +81,9 @@ namespace Autodesk.AutoCAD.Internal
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 DBDictionary named = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
-                if (!named.Contains("ACAD_IMAGE_DICT"))
-                    named.SetAt("ACAD_IMAGE_DICT", new DBDictionary());
-                DBDictionary images = (DBDictionary)tr.GetObject(named.GetAt("ACAD_IMAGE_DICT"), OpenMode.ForWrite);
+                if (!named.Contains("IMAGE_DEFINITIONS"))
+                    named.SetAt("IMAGE_DEFINITIONS", new DBDictionary());
+                DBDictionary images = (DBDictionary)tr.GetObject(named.GetAt("IMAGE_DEFINITIONS"), OpenMode.ForWrite);
                 RasterImageDef def = new RasterImageDef { SourceFileName = fileName };
                 string key = Path.GetFileNameWithoutExtension(fileName);
                 for (int n = 1; images.Contains(key); n++)

@@ -278,7 +278,7 @@ namespace Autodesk.AutoCAD.Windows.ToolPalette
     {
         public const string StandardFileNotFound = "StandardFileNotFound";
         public const string AcUnderlayInvalidFile = "AcUnderlayInvalidFile";
-        public static string Source() => "acadtaskdialogs";
+        public static string Source() => "taskdialogs";
 
         // Title, main instruction and content of each dialog.
         internal static readonly Dictionary<string, string[]> Definitions = new Dictionary<string, string[]>
