@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 
@@ -41,6 +42,16 @@ namespace ZalneRia.Tests
             pdf.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n")
                .Append(xref).Append("\n%%EOF\n");
             return Write(name, Encoding.ASCII.GetBytes(pdf.ToString()));
+        }
+
+        // A DWF package: a zip holding the given manifest.xml.
+        public static string Dwf(string name, string manifest)
+        {
+            var package = new MemoryStream();
+            using (var zip = new ZipArchive(package, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("manifest.xml").Open()))
+                writer.Write(manifest);
+            return Write(name, package.ToArray());
         }
 
         public static string Write(string name, byte[] content)

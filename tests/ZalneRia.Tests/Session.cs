@@ -26,7 +26,10 @@ namespace ZalneRia.Tests
         }
 
         // The lines typed in the current drawing.
-        public static string Continue(params string[] lines)
+        public static string Continue(params string[] lines) => Call(Host.RunCommandLoop, lines);
+
+        // Calls the plug-in as the host does, in the current drawing, with the lines typed at its prompts.
+        public static string Call(Action call, params string[] lines)
         {
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
@@ -35,7 +38,7 @@ namespace ZalneRia.Tests
             Console.SetOut(output);
             try
             {
-                Host.RunCommandLoop();
+                call();
             }
             finally
             {
@@ -67,7 +70,15 @@ namespace ZalneRia.Tests
                 if (form == null)
                     return;
                 timer.Dispose();
-                action(form);
+                try
+                {
+                    action(form);
+                }
+                catch (Exception error)
+                {
+                    Console.WriteLine(error);
+                    form.Close();
+                }
             };
             timer.Start();
         }
