@@ -43,7 +43,7 @@ namespace Autodesk.AutoCAD.Underlay {
                 foreach (UnderlayAttachDlgParameters param in result)
                 {
                     D.UnderlayItem item = underlayFile.Items[param.PageNumber - 1];
-                    D.UnderlayDefinition def = SetSheetDefinition(tr, defType, param.Key, UnderlayAttachDlgParameters.SavedPath,
+                    D.UnderlayDefinition def = SetSheetDefinition(tr, underlayDefDict, defType, param.Key, UnderlayAttachDlgParameters.SavedPath,
                                                                   activeFileName, item, UnderlayAttachDlgParameters.MasterUnits);
 
                     if (!AddUnderlayReference(tr, refType, def.ObjectId, param.SheetUnits, param.PageNumber, result.Length > 1,
@@ -151,7 +151,7 @@ namespace Autodesk.AutoCAD.Underlay {
                 fileKey = D.SymbolUtilityServices.RepairSymbolName(fileKey, false);
                 String key = GetUniqueSheetKey(fileKey, (sheets.Count > 1) ? item.Name : null, underlayDefDict.Contains);
 
-                D.UnderlayDefinition def = SetSheetDefinition(tr, desc.DefinitionType, key, file, file, item, true);
+                D.UnderlayDefinition def = SetSheetDefinition(tr, underlayDefDict, desc.DefinitionType, key, file, file, item, true);
 
                 return AddUnderlayReference(tr, desc.ReferenceType, def.ObjectId, item.Units, sheetIndex + 1, false,
                                             G.Point3d.Origin, m_defaultScale, m_defaultRotation, true, true, true);
@@ -260,12 +260,11 @@ namespace Autodesk.AutoCAD.Underlay {
         }
 
         /// <summary>
-        /// Sets the definition under key (a new one of defType when there is none) to a sheet of a file.
+        /// Sets the definition under key in underlayDefDict (a new one of defType when there is none) to a sheet of a file.
         /// </summary>
-        private static D.UnderlayDefinition SetSheetDefinition(Transaction tr, Type defType, String key, String savedPath,
-                                                               String activeFileName, D.UnderlayItem item, bool masterUnits)
+        private static D.UnderlayDefinition SetSheetDefinition(Transaction tr, D.DBDictionary underlayDefDict, Type defType, String key,
+                                                               String savedPath, String activeFileName, D.UnderlayItem item, bool masterUnits)
         {
-            D.DBDictionary underlayDefDict = GetUnderlayDefDict(tr, defType);
             D.UnderlayDefinition def;
             if (underlayDefDict.Contains(key))
             {
