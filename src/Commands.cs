@@ -1372,23 +1372,6 @@ namespace Autodesk.AutoCAD.Underlay {
             {
                 Interop.ThrowExceptionForErrorStatus(ApplicationContextErrorStatus);
             }
-
-            Boolean disableFileControls = true;
-            if (String.IsNullOrEmpty(file))
-            {
-                ValidateFileType.FileType pdfType = ValidateFileType.FileType.ekPdf;
-                String[] selectedFiles = SelectFileDialog(false, ref pdfType);
-                if (selectedFiles != null)
-                {
-                    file = selectedFiles[0];
-                }
-                if (String.IsNullOrEmpty(file))
-                {
-                    return new PromptAttachResult();
-                }
-                disableFileControls = false;
-            }
-            m_pdfAttachSettings.DisableFileControls = disableFileControls;
             CurrentCmdFileType = ValidateFileType.FileType.ekPdf;
             return AttachDialog(file, D.UnderlayHost.PdfHost, m_PdfFileDesc, ref m_pdfAttachSettings);
         }

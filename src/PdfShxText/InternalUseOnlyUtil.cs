@@ -25,10 +25,6 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText
         public static void HideMinimizeAndMaximizeButtons(Window window)
         {
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
-            if (hwnd == IntPtr.Zero)
-            {
-                return;
-            }
             int style = GetWindowLong(hwnd, GWL_STYLE);
             SetWindowLong(hwnd, GWL_STYLE, style & ~(WS_MAXIMIZEBOX | WS_MINIMIZEBOX));
         }

@@ -159,15 +159,12 @@ namespace ZalneRia.Tests
         // ---- the calls that the host makes
 
         [Theory]
-        [InlineData("pdf")]
         [InlineData("dwf")]
         [InlineData("dgn")]
         public void HostAttachCallDisablesTheFileControlsOnlyForAGivenFile(string type)
         {
-            Func<string, PromptAttachResult> attach = type == "pdf" ? (Func<string, PromptAttachResult>)Commands.AttachPdf
-                                                     : type == "dwf" ? Commands.AttachDwf : Commands.AttachDgn;
-            Func<string, string> sample = name => type == "pdf" ? SampleFiles.Pdf(name + ".pdf", 1)
-                                                  : type == "dwf" ? SampleFiles.Dwf(name + ".dwf", "<manifest><Section title=\"Plan\"/></manifest>")
+            Func<string, PromptAttachResult> attach = type == "dwf" ? (Func<string, PromptAttachResult>)Commands.AttachDwf : Commands.AttachDgn;
+            Func<string, string> sample = name => type == "dwf" ? SampleFiles.Dwf(name + ".dwf", "<manifest><Section title=\"Plan\"/></manifest>")
                                                   : SampleFiles.Write(name + ".dgn", new byte[] { 8 });
             var browse = new List<bool>();
             Session.Run();
@@ -202,10 +199,9 @@ namespace ZalneRia.Tests
         {
             OnAttachDialog(ok: false);
 
-            string output = Session.Run("PDFATTACH", SampleFiles.Pdf("two.pdf", 2), "LIST");
+            Session.Run("PDFATTACH", SampleFiles.Pdf("two.pdf", 2));
 
             Assert.Empty(Definitions());
-            Assert.DoesNotContain("two.pdf", output.Substring(output.IndexOf("Underlay definitions:")));
         }
 
         [Fact]

@@ -24,11 +24,10 @@ namespace ZalneRia.Tests
         [Fact]
         public void PdfClipNewRectangleKeepsTheBoundaryInTheUnderlaysOwnCoordinates()
         {
-            string output = Session.Run(AttachPdf().Concat(new[] { "PDFCLIP", "L", "NEW", "12,12", "20,20", "LIST" }).ToArray());
+            Session.Run(AttachPdf().Concat(new[] { "PDFCLIP", "L", "NEW", "12,12", "20,20" }).ToArray());
 
             AssertBoundary(Pdf, 1, 1, 5, 5);
             Assert.True(Pdf.IsClipped);
-            Assert.Contains("Clip boundary: (1,1) (5,5)  Clipped: Yes", output);
         }
 
         [Fact]

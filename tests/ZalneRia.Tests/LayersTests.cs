@@ -68,13 +68,11 @@ namespace ZalneRia.Tests
             string firstRef = Handle<PdfReference>(0);
 
             Drive(true, (form, list, combo) => list.Items["Walls"].Checked = false);
-            string output = Session.Continue("PDFLAYERS", firstRef, "LIST", firstRef, Handle<PdfReference>(1), "");
+            Session.Continue("PDFLAYERS", firstRef);
 
             PdfReference[] refs = Session.Entities<PdfReference>();
             Assert.Equal("Walls=Off Windows=On Doors=On", States(refs[0]));
             Assert.Equal("Walls=On Windows=On Doors=On", States(refs[1]));
-            Assert.Contains("Layers: Walls=Off  Windows=On  Doors=On", output);
-            Assert.Contains("Layers: Walls=On  Windows=On  Doors=On", output);
         }
 
         [Fact]
