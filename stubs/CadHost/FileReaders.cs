@@ -95,8 +95,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
         static double Size(XElement e, string attribute, double fallback) =>
             double.TryParse((string)e.Attribute(attribute), NumberStyles.Float, CultureInfo.InvariantCulture, out double d) && d > 0 ? d : fallback;
 
-        /// <summary>A DGN file that exists gives one model, "Default", 10 x 10 in master units meters (sub units millimeters), without layers.</summary>
-        internal static List<UnderlayItem> ReadDgn(string path, string password) =>
-            new List<UnderlayItem> { new UnderlayItem("Default", new Extents2d(0, 0, 10, 10), UnitsValue.Meters, UnitsValue.Millimeters, null) };
+        /// <summary>
+        /// Only a DGN design file is read: a V7 file begins with the header of its type-9 control element, 08 09 FE 02 (2D)
+        /// or C8 09 FE 02 (3D); a V8 file is an OLE compound file, beginning D0 CF 11 E0 A1 B1 1A E1. It gives one model,
+        /// "Default", 10 x 10 in master units meters (sub units millimeters), without layers.
+        /// </summary>
+        internal static List<UnderlayItem> ReadDgn(string path, string password)
+        {
+            byte[] head = new byte[8];
+            int read;
+            using (FileStream s = File.OpenRead(path)) read = s.Read(head, 0, head.Length);
+            bool v7 = read >= 4 && (head[0] == 0x08 || head[0] == 0xC8) && head[1] == 0x09 && head[2] == 0xFE && head[3] == 0x02;
+            bool v8 = read == 8 && head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 });
+            if (!v7 && !v8)
+                throw new Runtime.Exception(ErrorStatus.InvalidInput, "Not a DGN design file: " + path);
+            return new List<UnderlayItem> { new UnderlayItem("Default", new Extents2d(0, 0, 10, 10), UnitsValue.Meters, UnitsValue.Millimeters, null) };
+        }
     }
 }

@@ -107,7 +107,7 @@ namespace ZalneRia.Tests
                 subScale = Session.Find<TextBox>(f, "textBoxScale").Text;
             });
 
-            Session.Run("DGNATTACH", SampleFiles.Write("site.dgn", new byte[] { 8 }));
+            Session.Run("DGNATTACH", SampleFiles.Dgn("site.dgn"));
 
             DgnReference dgn = Session.Entities<DgnReference>().Single();
             Assert.Equal(1000 / 25.4, double.Parse(masterScale), 3);
@@ -148,7 +148,7 @@ namespace ZalneRia.Tests
         [Fact]
         public void TypedDgnAttachConvertsTheTypedScaleByTheModelsUnits()
         {
-            Session.Run("-DGNATTACH", SampleFiles.Write("site.dgn", new byte[] { 8 }), "1,1", "1", "45");
+            Session.Run("-DGNATTACH", SampleFiles.Dgn("site.dgn"), "1,1", "1", "45");
 
             DgnReference dgn = Session.Entities<DgnReference>().Single();
             Assert.Equal(new Point3d(1, 1, 0), dgn.Position);
@@ -165,7 +165,7 @@ namespace ZalneRia.Tests
         {
             Func<string, PromptAttachResult> attach = type == "dwf" ? (Func<string, PromptAttachResult>)Commands.AttachDwf : Commands.AttachDgn;
             Func<string, string> sample = name => type == "dwf" ? SampleFiles.Dwf(name + ".dwf", "<manifest><Section title=\"Plan\"/></manifest>")
-                                                  : SampleFiles.Write(name + ".dgn", new byte[] { 8 });
+                                                  : SampleFiles.Dgn(name + ".dgn");
             var browse = new List<bool>();
             Session.Run();
 
@@ -237,6 +237,15 @@ namespace ZalneRia.Tests
             Assert.Equal(new[] { "two", "two_1" }, Definitions().Keys);
             Assert.Equal(other, Definitions()["two_1"].ActiveFileName);
             Assert.Equal(2, Session.Entities<PdfReference>().Length);
+        }
+
+        [Fact]
+        public void TypedDgnAttachRefusesAFileThatIsNoDgn()
+        {
+            string output = Session.Run("-DGNATTACH", SampleFiles.Write("text.dgn", Encoding.ASCII.GetBytes("just text")), "0,0");
+
+            Assert.Contains("The file can't be opened as an underlay.", output);
+            Assert.Empty(Definitions());
         }
 
         [Fact]

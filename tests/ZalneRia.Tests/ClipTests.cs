@@ -69,7 +69,7 @@ namespace ZalneRia.Tests
         [Fact]
         public void DgnClipSelectPlineRefusesWhatIsNoPolylineAndASelfIntersectingOne()
         {
-            Session.Run("-DGNATTACH", SampleFiles.Write("clip.dgn", new byte[] { 1 }), "0,0", "1", "0",
+            Session.Run("-DGNATTACH", SampleFiles.Dgn("clip.dgn"), "0,0", "1", "0",
                         "PLINE", "1,1", "3,3", "3,1", "1,3", "", "PLINE", "1,1", "3,1", "3,3", "1,3", "");
             DgnReference dgn = Session.Entities<DgnReference>().Single();
             string[] plines = Session.Entities<Polyline>().Select(p => p.Handle.ToString()).ToArray();

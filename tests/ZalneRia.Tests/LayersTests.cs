@@ -100,7 +100,7 @@ namespace ZalneRia.Tests
         [Fact]
         public void DgnLayersShowsThatTheUnderlayHasNoLayers()
         {
-            Session.Run("-DGNATTACH", SampleFiles.Write("layers.dgn", new byte[] { 1 }), "0,0", "1", "0");
+            Session.Run("-DGNATTACH", SampleFiles.Dgn("layers.dgn"), "0,0", "1", "0");
             bool noLayersShown = false;
             int items = -1;
 

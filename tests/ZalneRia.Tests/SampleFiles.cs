@@ -54,6 +54,9 @@ namespace ZalneRia.Tests
             return Write(name, package.ToArray());
         }
 
+        // A DGN design file: the header of a V7 2D file's type-9 control element.
+        public static string Dgn(string name) => Write(name, new byte[] { 0x08, 0x09, 0xFE, 0x02 });
+
         public static string Write(string name, byte[] content)
         {
             string path = Path.Combine(Folder, name);
