@@ -34,13 +34,13 @@ namespace Autodesk.AutoCAD.Underlay
             return new Rectangle(0, 0, 0, 0);
         }
 
-        protected override void OnMouseDown(MouseEventArgs e)
+        protected override void OnMouseMove(MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
                 b_IsDragging = true;
             }
-            base.OnMouseDown(e);
+            base.OnMouseMove(e);
         }
 
         protected override void OnMouseUp(MouseEventArgs e)

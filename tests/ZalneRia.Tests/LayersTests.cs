@@ -84,6 +84,7 @@ namespace ZalneRia.Tests
             Drive(false, (form, list, combo) =>
             {
                 list.Items["Roof"].Checked = false;
+                combo.DroppedDown = true;
                 combo.SelectedIndex = 1;
                 list.Items["Doors"].Checked = false;
                 combo.SelectedIndex = 0;
