@@ -114,8 +114,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId CurrentSpaceId { get; }
         public string Filename { get; internal set; }   // null while the drawing is untitled
         public UnitsValue Insunits { get; set; } = UnitsValue.Inches;
-        public Vector3d Ucsxdir { get; set; } = Vector3d.XAxis;
-        public Vector3d Ucsydir { get; set; } = Vector3d.YAxis;
+        public Vector3d Ucsxdir { get; } = Vector3d.XAxis;
+        public Vector3d Ucsydir { get; } = Vector3d.YAxis;
 
         /// <summary>The object with this hexadecimal handle, or ObjectId.Null.</summary>
         public ObjectId GetObjectIdFromHandle(string hexHandle)
@@ -248,7 +248,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => new Handle(HandleValue);
         public ObjectId OwnerId { get; internal set; }
         public bool IsWriteEnabled { get; internal set; }
-        public bool IsErased => Database != null && Database.Find(HandleValue) != this;
 
         /// <summary>Every change goes through here so that the active transaction can put it back.</summary>
         protected internal void Modifying() => Database?.TransactionManager.TopTransaction?.RecordChange(this);
@@ -295,7 +294,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             entries = copy;
         }
 
-        public int Count => entries.Count;
         public bool Contains(string key) => entries.ContainsKey(key);
 
         public ObjectId GetAt(string key)
@@ -354,10 +352,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class BlockReference : Entity
     {
-        Point3d position;
-        public BlockReference(Point3d position, ObjectId blockTableRecord) { this.position = position; BlockTableRecord = blockTableRecord; }
-        public Point3d Position { get => position; set { Modifying(); position = value; } }
-        public ObjectId BlockTableRecord { get; }
+        public BlockReference(Point3d position) { Position = position; }
+        public Point3d Position { get; }
     }
 
     public class RasterImageDef : DBObject
@@ -374,21 +370,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Viewport : Entity
     {
-        public ObjectId NonRectClipEntityId { get; internal set; }
+        public ObjectId NonRectClipEntityId { get; }
     }
 
-    /// <summary>A lightweight polyline: 2D vertices in the plane of its normal at its elevation.</summary>
+    /// <summary>A lightweight polyline: 2D vertices in the XY plane at its elevation.</summary>
     public class Polyline : Entity
     {
         List<Point2d> vertices = new List<Point2d>();
         bool closed;
         double elevation;
-        Vector3d normal = Vector3d.ZAxis;
 
         public int NumberOfVertices => vertices.Count;
         public bool Closed { get => closed; set { Modifying(); closed = value; } }
         public double Elevation { get => elevation; set { Modifying(); elevation = value; } }
-        public Vector3d Normal { get => normal; set { Modifying(); normal = value; } }
 
         public void AddVertexAt(int index, Point2d point, double bulge, double startWidth, double endWidth)
         {
@@ -400,11 +394,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point2d GetPoint2dAt(int index) => vertices[index];
 
-        public Point3d GetPoint3dAt(int index)
-        {
-            Matrix3d.PlaneAxes(normal, out Vector3d ax, out Vector3d ay);
-            return new Point3d(vertices[index].X, vertices[index].Y, elevation).TransformBy(Matrix3d.FromAxes(ax, ay, normal.GetNormal(), Point3d.Origin));
-        }
+        public Point3d GetPoint3dAt(int index) => new Point3d(vertices[index].X, vertices[index].Y, elevation);
     }
 
     public class Polyline2d : Entity { }

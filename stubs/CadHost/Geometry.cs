@@ -1,6 +1,5 @@
 // Stand-in for the CAD host's API: geometry (points, vectors, matrices, planes).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -36,7 +35,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
 
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
         public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
@@ -65,7 +63,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
         public override bool Equals(object obj) => obj is Vector3d v && v == this;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 17);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", X, Y, Z);
     }
 
     /// <summary>Affine 4x4 matrix acting on column vectors (p' = M p).</summary>
@@ -77,8 +74,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         double this[int r, int c] => m == null ? (r == c ? 1 : 0) : m[r * 4 + c];
 
-        public static Matrix3d Identity => new Matrix3d(null);
-
         /// <summary>The matrix whose columns are the given axes and origin (local to world).</summary>
         internal static Matrix3d FromAxes(Vector3d x, Vector3d y, Vector3d z, Point3d origin) =>
             new Matrix3d(new[] { x.X, y.X, z.X, origin.X, x.Y, y.Y, z.Y, origin.Y, x.Z, y.Z, z.Z, origin.Z, 0, 0, 0, 1 });
@@ -89,16 +84,6 @@ namespace Autodesk.AutoCAD.Geometry
             Vector3d n = normal.GetNormal();
             ax = (Math.Abs(n.X) < 1.0 / 64 && Math.Abs(n.Y) < 1.0 / 64 ? Vector3d.YAxis : Vector3d.ZAxis).CrossProduct(n).GetNormal();
             ay = n.CrossProduct(ax);
-        }
-
-        public static Matrix3d operator *(Matrix3d a, Matrix3d b)
-        {
-            var r = new double[16];
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    for (int k = 0; k < 4; k++)
-                        r[i * 4 + j] += a[i, k] * b[k, j];
-            return new Matrix3d(r);
         }
 
         public Matrix3d Inverse()
@@ -149,7 +134,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", X, Y, Z);
     }
 
     public struct Extents2d
@@ -158,15 +142,11 @@ namespace Autodesk.AutoCAD.Geometry
         public Extents2d(double minX, double minY, double maxX, double maxY) : this(new Point2d(minX, minY), new Point2d(maxX, maxY)) { }
         public Point2d MinPoint { get; }
         public Point2d MaxPoint { get; }
-        public override string ToString() => "(" + MinPoint + "," + MaxPoint + ")";
     }
 
-    public class Point3dCollection : IEnumerable
+    public class Point3dCollection
     {
         readonly List<Point3d> list = new List<Point3d>();
         public int Add(Point3d p) { list.Add(p); return list.Count - 1; }
-        public int Count => list.Count;
-        public Point3d this[int i] => list[i];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
     }
 }

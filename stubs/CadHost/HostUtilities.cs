@@ -100,7 +100,7 @@ namespace Autodesk.AutoCAD.Internal
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 foreach (string fileName in fileNames)
-                    Append(tr, db, new BlockReference(Point3d.Origin, ObjectId.Null), "External reference", fileName);
+                    Append(tr, db, new BlockReference(Point3d.Origin), "External reference", fileName);
                 tr.Commit();
             }
         }

@@ -35,8 +35,6 @@ namespace Autodesk.AutoCAD.Runtime
         InvalidDwgVersion = 6,
         BadLayer = 7,
         SelfIntersecting = 8,
-        CircularReference = 180,   // an attachment that would reference itself
-        InvalidContext = 335,      // refused in the application context (no document)
         PasswordRequired = 1203,   // the underlay file is protected and no valid password was given
     }
 
@@ -54,10 +52,8 @@ namespace Autodesk.AutoCAD.Runtime
 
     public sealed class RXClass
     {
-        internal RXClass(string name, string dxfName) { Name = name; DxfName = dxfName; }
-        public string Name { get; }
+        internal RXClass(string dxfName) { DxfName = dxfName; }
         public string DxfName { get; }
-        public override string ToString() => Name;
     }
 
     public abstract class RXObject
@@ -81,7 +77,7 @@ namespace Autodesk.AutoCAD.Runtime
                 {
                     if (!dxfNames.TryGetValue(type, out string dxf))
                         dxf = type.Name.ToUpperInvariant();
-                    classes[type] = c = new RXClass(type.Name, dxf);
+                    classes[type] = c = new RXClass(dxf);
                 }
                 return c;
             }

@@ -115,7 +115,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string SourceFileName { get => sourceFileName; set { Modifying(); sourceFileName = value; } }
         public string ActiveFileName => activeFileName;
-        public string ItemName { get => itemName; set { Modifying(); itemName = value; } }
+        public string ItemName => itemName;
         public bool Loaded => items != null;
         public UnderlayItem UnderlayItem => items?.Find(i => i.Name == itemName);
 
