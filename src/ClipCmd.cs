@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.Underlay
             {
                 try
                 {
-                   m_Ref = (UnderlayReference)trans.GetObject(id, OpenMode.ForRead);
+                   m_Ref = (UnderlayReference)trans.GetObject(id, OpenMode.ForWrite);
                     if (m_Ref != null)
                     {
                         m_Ref.Highlight();

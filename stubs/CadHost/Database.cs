@@ -146,6 +146,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 obj.Database = this;
                 obj.HandleValue = nextHandle++;
                 objects.Add(obj.HandleValue, obj);
+                obj.IsWriteEnabled = true;   // a new object stays open for write until its transaction ends
                 TransactionManager.TopTransaction?.RecordNew(obj);
             }
             if (!ownerId.IsNull) obj.OwnerId = ownerId;
@@ -233,7 +234,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        void End() { ended = true; manager.Stack.Remove(this); }
+        void End()
+        {
+            ended = true;
+            manager.Stack.Remove(this);
+            if (manager.TopTransaction == null)   // the outermost one closes what it opened
+                foreach (var r in records) r.Key.IsWriteEnabled = false;
+        }
 
         public void Dispose() => Abort();
     }
@@ -249,8 +256,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId OwnerId { get; internal set; }
         public bool IsWriteEnabled { get; internal set; }
 
-        /// <summary>Every change goes through here so that the active transaction can put it back.</summary>
-        protected internal void Modifying() => Database?.TransactionManager.TopTransaction?.RecordChange(this);
+        /// <summary>Every change goes through here so that the active transaction can put it back; an object in a
+        /// drawing must be open for write.</summary>
+        protected internal void Modifying()
+        {
+            if (Database != null && !IsWriteEnabled) throw new Runtime.Exception(ErrorStatus.NotOpenForWrite);
+            Database?.TransactionManager.TopTransaction?.RecordChange(this);
+        }
 
         // Objects keep collections copy-on-write, so a member-wise copy is a full snapshot.
         internal DBObject Snapshot() => (DBObject)MemberwiseClone();
@@ -262,7 +274,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     f.SetValue(this, f.GetValue(snapshot));
         }
 
-        public void UpgradeOpen() { Modifying(); IsWriteEnabled = true; }
+        public void UpgradeOpen() { IsWriteEnabled = true; Modifying(); }
         public void DowngradeOpen() { IsWriteEnabled = false; }
         public void Draw() { }
         public void Dispose() { }

@@ -35,6 +35,7 @@ namespace Autodesk.AutoCAD.Runtime
         InvalidDwgVersion = 6,
         BadLayer = 7,
         SelfIntersecting = 8,
+        NotOpenForWrite = 9,
         PasswordRequired = 1203,   // the underlay file is protected and no valid password was given
     }
 
