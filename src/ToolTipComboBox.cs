@@ -128,6 +128,8 @@ namespace Autodesk.AutoCAD.Underlay
             IntPtr hlist = GetDropDownHandle(this);
             if (IntPtr.Zero != hlist)
             {
+                if (null != m_scListBox)
+                    m_scListBox.ReleaseHandle();
                 m_scListBox = new SubClassWnd(hlist, true);
                 m_scListBox.SubClassedWndProc += new SubClassWnd.SubClassWndProcEventHandler(DropDown_SubClassedWndProc);
             }
@@ -190,7 +192,8 @@ namespace Autodesk.AutoCAD.Underlay
                     if (item != null)
                         m_heightSum = m_heightSum + item.Height;
                 }
-                this.DropDownHeight = m_heightSum;
+                if (m_heightSum > 0)
+                    this.DropDownHeight = m_heightSum;
             }
 
             base.OnDropDown(e);

@@ -117,6 +117,19 @@ namespace ZalneRia.Tests
         }
 
         [Fact]
+        public void UnderlayDropDownOpensWithNoItems()
+        {
+            using (var form = new Form())
+            using (var combo = new Autodesk.AutoCAD.Underlay.ToolTipComboBox())
+            {
+                form.Controls.Add(combo);
+                form.Show();
+                combo.DroppedDown = true;
+                combo.DroppedDown = false;
+            }
+        }
+
+        [Fact]
         public void FilterBoxShowsOnlyTheLayersItsPatternMatches()
         {
             Session.Run(AttachPdf);
