@@ -878,7 +878,12 @@ namespace Autodesk.AutoCAD.Underlay
                     UpdateSheetListBox(null);
                     m_lastSelectedIndex = -1;
                     if(comboBoxName.SelectedIndex != -1)
-                        comboBoxName.Items.RemoveAt(comboBoxName.SelectedIndex);
+                    {
+                        // the box is bound to its list: hand it a list without the entry
+                        ArrayList infos = new ArrayList(comboBoxName.Items);
+                        infos.RemoveAt(comboBoxName.SelectedIndex);
+                        comboBoxName.DataSource = infos;
+                    }
                     comboBoxName.SelectedIndex = 0;
                 }
 
