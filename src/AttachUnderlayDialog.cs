@@ -625,7 +625,11 @@ namespace Autodesk.AutoCAD.Underlay
                     // the sheets keep the file open
                     UnderlayFile underlayFile = host.GetFile(path, (String)null);
                     if (underlayFile == null || underlayFile.Items.Count == 0)
+                    {
+                        if (underlayFile != null)
+                            underlayFile.Dispose();
                         throw new AcException(ErrorStatus.InvalidInput);
+                    }
 
                     return new UnderlaySheets(underlayFile, underlayFile.Items);
                 }
@@ -1059,7 +1063,8 @@ namespace Autodesk.AutoCAD.Underlay
             Rectangle rect = label.ClientRectangle;
             rect.Inflate(-szText.Width, 0 );
 
-            TextRenderer.DrawText(Graphics.FromHwnd(label.Handle), str.ToString(),
+            using (Graphics g = Graphics.FromHwnd(label.Handle))
+                TextRenderer.DrawText(g, str.ToString(),
                                   label.Font, rect, Color.Black,
                                   TextFormatFlags.ModifyString /* for ellipsis*/|
                                   TextFormatFlags.PathEllipsis /* ellipsis at the middle */);
@@ -1182,7 +1187,7 @@ namespace Autodesk.AutoCAD.Underlay
                     do
                     {
                         ++count;
-                        keyName = keyName.Substring(0, keyName.Length - (2 + (int)(count / 10)));
+                        keyName = keyName.Substring(0, keyName.Length - (1 + (count - 1).ToString().Length));
                         keyName = keyName + "_" + count.ToString();
                         info = new UnderlayFileInfo(file, keyName, m_FileType);
                     } while (undInfos.Contains(info));
@@ -1315,10 +1320,10 @@ namespace Autodesk.AutoCAD.Underlay
 
         private void buttonBrowse_Click(object sender, System.EventArgs e)
         {
+            short bOldValue;
+            bOldValue = (short) Application.GetSystemVariable("FILEDIA");
             try
             {
-                short bOldValue;
-                bOldValue = (short) Application.GetSystemVariable("FILEDIA");
                 Application.SetSystemVariable("FILEDIA", (short)1);
                 
                 UnderlaySheets newFile = null;
@@ -1343,12 +1348,14 @@ namespace Autodesk.AutoCAD.Underlay
 
                 if(newFile != null)
                     ReplaceCurrentUnderlayWith(browsedUnderlay, newFile);
-                
-                Application.SetSystemVariable("FILEDIA", bOldValue);
             }
             catch(System.Exception)
             {
                 // this should never occur
+            }
+            finally
+            {
+                Application.SetSystemVariable("FILEDIA", bOldValue);
             }
         }
 
