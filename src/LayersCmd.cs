@@ -27,8 +27,9 @@ namespace Autodesk.AutoCAD.Underlay
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\n" + ex.Message + "\n");
             }
 
         }

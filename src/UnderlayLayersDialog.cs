@@ -367,6 +367,9 @@ namespace Autodesk.AutoCAD.Underlay
 				{
 					layerSearchBox.Enabled = true;
 					labelNoLayers.Visible = false;
+					// the filter in the search box applies to this underlay too
+					m_layerFilterMgr.Reset();
+					m_layerFilterMgr.FilterLayers(layerSearchBox.IsEditEmpty ? "" : layerSearchBox.Text, m_curUnderlayRef);
 					UpdateLayersListView();
 				}
 				else
@@ -469,8 +472,8 @@ namespace Autodesk.AutoCAD.Underlay
 
 			// Draw item text
 			using (Brush br = new SolidBrush(e.ForeColor))
+			using (StringFormat format = new StringFormat())
 			{
-				StringFormat format = new StringFormat();
 				format.LineAlignment = StringAlignment.Center;
 				format.Alignment = StringAlignment.Near;
 				e.Graphics.DrawString(item.Name, e.Font, br, itemRect, format);
@@ -632,7 +635,11 @@ namespace Autodesk.AutoCAD.Underlay
 						}
 					}
 				}
-				catch { }
+				catch
+				{
+					// the layer is left as it was, so its box is too
+					e.NewValue = e.CurrentValue;
+				}
 			}
 		}
 
