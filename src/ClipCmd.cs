@@ -41,14 +41,12 @@ namespace Autodesk.AutoCAD.Underlay
                             m_Ref.Unhighlight();
                         }
                     }
+                    trans.Commit();
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception e)
                 {
-                    ErrorStatus es = e.ErrorStatus;
-                }
-                finally
-                {
-                    trans.Commit();
+                    // nothing is committed: the underlay stays as it was
+                    m_ed.WriteMessage("\n" + e.Message + "\n");
                 }
             }
         }
@@ -129,7 +127,11 @@ namespace Autodesk.AutoCAD.Underlay
             UnderlayDefinition def = (UnderlayDefinition)m_Ref.Database.TransactionManager.TopTransaction.GetObject(m_Ref.DefinitionId, OpenMode.ForRead);
 
             if (def == null || !def.Loaded)
+            {
+                m_Ref.IsClipped = bStartedClip;
+                m_Ref.IsClipInverted = bStartedInverted;
                 return;
+            }
 
 
             Extents2d ext = def.UnderlayItem.Extents;
@@ -193,6 +195,13 @@ namespace Autodesk.AutoCAD.Underlay
                         }
                         break;
                     }
+                    if (id == ObjectId.Null)
+                    {
+                        // no polyline picked: put back the clip state
+                        m_Ref.IsClipped = bStartedClip;
+                        m_Ref.IsClipInverted = bStartedInverted;
+                        return;
+                    }
                     jig.PromptState = ClipJigState.Done;
                 }
 
@@ -214,7 +223,7 @@ namespace Autodesk.AutoCAD.Underlay
             while (jig.PromptState != ClipJigState.Done);
 
 
-            if (pr.Status == PromptStatus.Cancel)
+            if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
             {
                 m_Ref.IsClipped = bStartedClip;
                 m_Ref.IsClipInverted = bStartedInverted;
