@@ -611,14 +611,15 @@ namespace Autodesk.AutoCAD.Underlay {
                 {
                     return false;
                 }
-                Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.CreateSubKey(dlgKey);
-
-                if (hkFile == null)
+                using (Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.CreateSubKey(dlgKey))
                 {
-                    return false;
+                    if (hkFile == null)
+                    {
+                        return false;
+                    }
+                    hkFile.SetValue(property, newValue);
+                    return true;
                 }
-                hkFile.SetValue(property, newValue);
-                return true;
             }
             catch (System.Exception)
             {
@@ -637,13 +638,14 @@ namespace Autodesk.AutoCAD.Underlay {
                 {
                     return null;
                 }
-                Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.OpenSubKey(dlgKey);
-
-                if (hkFile == null)
+                using (Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.OpenSubKey(dlgKey))
                 {
-                    return null;
-                } 
-                return hkFile.GetValue(property);
+                    if (hkFile == null)
+                    {
+                        return null;
+                    } 
+                    return hkFile.GetValue(property);
+                }
             }
             catch (System.Exception) 
             {

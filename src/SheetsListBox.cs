@@ -258,6 +258,7 @@ namespace Autodesk.AutoCAD.Underlay
                     indexBound.X += CellSize.Width;
                     loadingImageBound.X += CellSize.Width;
                 }
+                brush.Dispose();
             }
 
             base.OnDrawItem(e);
@@ -327,7 +328,7 @@ namespace Autodesk.AutoCAD.Underlay
             }
             int ColIndex = (mouseLocation.X + CellSize.Width - 1 * ScaleFactor.X) / CellSize.Width - 1;
             int SheetIndex = Index * Columns + ColIndex;
-            if (SheetIndex < SheetCount)
+            if (ColIndex >= 0 && SheetIndex < SheetCount)
             {
                 return SheetIndex;
             }

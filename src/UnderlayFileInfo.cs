@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.Underlay
             }
 
           int i = 1; // we've already checked blank path and first segment so can start at 2nd one
-          while (hostSegments[i] == xrefSegments[i] && i < hostSegments.Length && i < xrefSegments.Length)
+          while (i < hostSegments.Length - 1 && i < xrefSegments.Length - 1 && hostSegments[i] == xrefSegments[i])
              i++;
 
           // step up out of the host's remaining folders
@@ -90,6 +90,7 @@ namespace Autodesk.AutoCAD.Underlay
                                 _sheets = new UnderlaySheets(underlayFile, underlayFile.Items);
                                 if (_sheets.Count == 0)
                                 {
+                                    _sheets.Dispose();
                                     _sheets = null;
                                 }
                             }

@@ -124,7 +124,7 @@ namespace Autodesk.AutoCAD.Underlay
 
         public void CopyTo(UnderlayItem[] array, int index)
         {
-            if(index < 0 || index >= Count)
+            if(index < 0 || index >= array.Length)
             {
                 return;
             }

@@ -90,7 +90,7 @@ namespace Autodesk.AutoCAD.Runtime
         public static RegistryKey CurrentUser => new RegistryKey(Microsoft.Win32.Registry.CurrentUser);
     }
 
-    public sealed class RegistryKey
+    public sealed class RegistryKey : IDisposable
     {
         readonly Microsoft.Win32.RegistryKey key;
         internal RegistryKey(Microsoft.Win32.RegistryKey key) { this.key = key; }
@@ -99,6 +99,7 @@ namespace Autodesk.AutoCAD.Runtime
         public RegistryKey OpenSubKey(string name) => Wrap(key.OpenSubKey(name, true));
         public object GetValue(string name) => key.GetValue(name);
         public void SetValue(string name, object value) => key.SetValue(name, value);
+        public void Dispose() => key.Dispose();
     }
 
     /// <summary>Distances as decimal numbers, angles as degrees (radians inside); text that is no number is refused.</summary>
