@@ -27,10 +27,10 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
             }
             isMetric = false;
             sizeText = string.Empty;
-            // Fractions are dropped, so 1224.6 becomes 1224, and the match below is exact on these
-            // whole numbers.
-            var height = (uint)page.PageHeight;
-            var width = (uint)page.PageWidth;
+            // Sizes are rounded to whole points, so ISO A4's 841.89 becomes 842, and the match below is
+            // exact on these whole numbers.
+            var height = (uint)System.Math.Round(page.PageHeight);
+            var width = (uint)System.Math.Round(page.PageWidth);
             if (s_psTraitsMap.TryGetValue(new PaperSizeKey(height, width), out PaperSizeTraits traits)
                 || s_psTraitsMap.TryGetValue(new PaperSizeKey(width, height), out traits)) {
                 isMetric = traits.IsMetric;

@@ -44,7 +44,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
                         out tb,
                         sender);
 
-                    if (Tools.Verify(() => be != null) ||
+                    if (Tools.Verify(() => be != null) &&
                         Tools.Verify(() => tb != null))
                     {
                         fe.Dispatcher.BeginInvoke(

@@ -58,6 +58,19 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
 
             lb.Unloaded -= OnIsScrolledToSelectionUnloaded;
             lb.SelectionChanged -= OnIsScrolledToSelectionSelectionChanged;
+            lb.Loaded += OnIsScrolledToSelectionLoaded;
+        }
+
+        private static void OnIsScrolledToSelectionLoaded(
+            object sender, RoutedEventArgs args)
+        {
+            ListBox lb = sender as ListBox;
+            if (!Tools.Verify(() => lb != null))
+                return;
+
+            lb.Loaded -= OnIsScrolledToSelectionLoaded;
+            lb.SelectionChanged += OnIsScrolledToSelectionSelectionChanged;
+            lb.Unloaded += OnIsScrolledToSelectionUnloaded;
         }
 
         public static readonly DependencyProperty SyncScrollToIndexProperty =
@@ -182,6 +195,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
 
             sv.Unloaded -= OnSyncScrollToIndexUnloaded;
             sv.ScrollChanged -= OnSyncScrollToIndexScrollChanged;
+            lb.Loaded += OnSyncScrollToIndexListBoxLoaded;
         }
     }
 }
