@@ -196,12 +196,7 @@ namespace Autodesk.AutoCAD.Underlay
                         break;
                     }
                     if (id == ObjectId.Null)
-                    {
-                        // no polyline picked: put back the clip state
-                        m_Ref.IsClipped = bStartedClip;
-                        m_Ref.IsClipInverted = bStartedInverted;
-                        return;
-                    }
+                        break;      // no polyline picked
                     jig.PromptState = ClipJigState.Done;
                 }
 
@@ -223,7 +218,8 @@ namespace Autodesk.AutoCAD.Underlay
             while (jig.PromptState != ClipJigState.Done);
 
 
-            if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
+            // left before the boundary was done: cancel, error or no polyline picked
+            if (jig.PromptState != ClipJigState.Done)
             {
                 m_Ref.IsClipped = bStartedClip;
                 m_Ref.IsClipInverted = bStartedInverted;
