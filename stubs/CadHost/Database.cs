@@ -274,7 +274,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     f.SetValue(this, f.GetValue(snapshot));
         }
 
-        public void UpgradeOpen() { IsWriteEnabled = true; Modifying(); }
+        public void UpgradeOpen() { Database?.TransactionManager.TopTransaction?.RecordChange(this); IsWriteEnabled = true; }
         public void DowngradeOpen() { IsWriteEnabled = false; }
         public void Draw() { }
         public void Dispose() { }
