@@ -367,7 +367,8 @@ namespace Autodesk.AutoCAD.Underlay
 				{
 					layerSearchBox.Enabled = true;
 					labelNoLayers.Visible = false;
-					// the filter in the search box applies to this underlay too
+					// the filter in the search box applies to this underlay too; "" and not null, so that an
+					// empty box also clears a filter that this underlay kept from before
 					m_layerFilterMgr.Reset();
 					m_layerFilterMgr.FilterLayers(layerSearchBox.IsEditEmpty ? "" : layerSearchBox.Text, m_curUnderlayRef);
 					UpdateLayersListView();
