@@ -27,12 +27,12 @@ namespace Autodesk.AutoCAD.Underlay
 
         Autodesk.AutoCAD.Internal.Forms.HelpProvider m_helpProvider;
 
-        public AttachNewKeyDialog(System.String key, System.String fullPath, System.String extension)
+        public AttachNewKeyDialog(System.String key, System.String fullPath, System.String displayName)
         {
             m_key = key;
             m_helpProvider = new Autodesk.AutoCAD.Internal.Forms.HelpProvider();
-            m_helpProvider.HelpTopic = extension + "ATTACHNEWKEY";
-            m_helpProvider.HelpPrefix = extension + "A";
+            m_helpProvider.HelpTopic = displayName + "ATTACHNEWKEY";
+            m_helpProvider.HelpPrefix = displayName + "A";
             InitializeComponent();
             // register context help
             m_helpProvider.Add(textBoxNewName, HIDC_UNDERLAYNEWKEY_NEWNAMETEXTBOX);
@@ -40,9 +40,9 @@ namespace Autodesk.AutoCAD.Underlay
             m_helpProvider.Add(btn_OK, Autodesk.AutoCAD.Internal.Forms.HelpProvider.HIDOK);
             m_helpProvider.Add(btn_Cancel, Autodesk.AutoCAD.Internal.Forms.HelpProvider.HIDCANCEL);
             labelFileName.Text = fullPath;
-            labelDescription.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYLABEL"), extension);
-            labelNewDWFName.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYTEXTLABEL"), extension);
-            this.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYTITLE"), extension);
+            labelDescription.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYLABEL"), displayName);
+            labelNewDWFName.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYTEXTLABEL"), displayName);
+            this.Text = System.String.Format(LocalResources.GetString("IDS_NEWKEYTITLE"), displayName);
         }
 
         public System.String Key

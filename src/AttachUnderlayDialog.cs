@@ -623,7 +623,7 @@ namespace Autodesk.AutoCAD.Underlay
                 if (fileType == ValidateFileType.FileType.ekPdf || fileType == ValidateFileType.FileType.ekDwf)
                 {
                     // the sheets keep the file open
-                    UnderlayFile underlayFile = host.GetFile(path, (String)null);
+                    UnderlayFile underlayFile = host.GetFile(path, null);
                     if (underlayFile == null || underlayFile.Items.Count == 0)
                     {
                         if (underlayFile != null)
@@ -634,7 +634,7 @@ namespace Autodesk.AutoCAD.Underlay
                     return new UnderlaySheets(underlayFile, underlayFile.Items);
                 }
 
-                using (UnderlayFile underlayFile = host.GetFile(path, (String)null))
+                using (UnderlayFile underlayFile = host.GetFile(path, null))
                 {
                     UnderlayItem[] items = new UnderlayItem[underlayFile.Items.Count];
                     underlayFile.Items.CopyTo(items, 0);
@@ -653,7 +653,7 @@ namespace Autodesk.AutoCAD.Underlay
 
                 if (acEx != null)
                 {
-                    if ((int)acEx.ErrorStatus == 1203)
+                    if (acEx.ErrorStatus == ErrorStatus.PasswordRequired)
                     {
                         int nDescriptionId = 25726;
                         int nTitleId = 25728;
@@ -764,8 +764,7 @@ namespace Autodesk.AutoCAD.Underlay
                 }
             }
 
-            UnderlayFileInfo fileInfo = null;
-            fileInfo = new UnderlayFileInfo(m_IncomingFile,
+            UnderlayFileInfo fileInfo = new UnderlayFileInfo(m_IncomingFile,
                                             GetUniqueKey(m_IncomingFile, infos),
                                             m_FileType,
                                             m_IncomingSheets);
@@ -997,13 +996,13 @@ namespace Autodesk.AutoCAD.Underlay
             UnderlayDefinition underlayDef = GetSelectedUnderlay();
             UnderlayFileInfo currInfo = comboBoxName.SelectedItem as UnderlayFileInfo;
 
-            String fullpath = null;
+            String newPath = null;
             switch((PathTypes)comboBoxPathType.SelectedIndex)
             {
                 case PathTypes.FullPath:
                     comboBoxName.ValueMember = "FullPath";
                     if(currInfo != null && underlayDef != null)
-                        fullpath = (currInfo.IncomingPath != null ? currInfo.IncomingPath : underlayDef.ActiveFileName);
+                        newPath = (currInfo.IncomingPath != null ? currInfo.IncomingPath : underlayDef.ActiveFileName);
                     break;
                 case PathTypes.RelativePath:
                     comboBoxName.ValueMember = "RelPath";
@@ -1017,20 +1016,20 @@ namespace Autodesk.AutoCAD.Underlay
                             return;
                         }
                         else if(currInfo != null)
-                            fullpath = currInfo.RelPath;
+                            newPath = currInfo.RelPath;
                     }
                     else if(currInfo != null && currInfo.FullPath.Length > 0)
-                        fullpath = currInfo.FullPath;
+                        newPath = currInfo.FullPath;
                     break;
                 case PathTypes.NoPath:
                     comboBoxName.ValueMember = "NoPath";
                     if(currInfo != null)
-                        fullpath = currInfo.NoPath;
+                        newPath = currInfo.NoPath;
                     break;
             }
 
-            if (null != fullpath && underlayDef != null)
-                updatePath(underlayDef, fullpath);
+            if (null != newPath && underlayDef != null)
+                updatePath(underlayDef, newPath);
 
             comboBoxName.Refresh();
             UpdateFilePathLabels();
@@ -1320,8 +1319,8 @@ namespace Autodesk.AutoCAD.Underlay
 
         private void buttonBrowse_Click(object sender, System.EventArgs e)
         {
-            short bOldValue;
-            bOldValue = (short) Application.GetSystemVariable("FILEDIA");
+            short oldFileDia;
+            oldFileDia = (short) Application.GetSystemVariable("FILEDIA");
             try
             {
                 Application.SetSystemVariable("FILEDIA", (short)1);
@@ -1355,7 +1354,7 @@ namespace Autodesk.AutoCAD.Underlay
             }
             finally
             {
-                Application.SetSystemVariable("FILEDIA", bOldValue);
+                Application.SetSystemVariable("FILEDIA", oldFileDia);
             }
         }
 
@@ -1378,8 +1377,7 @@ namespace Autodesk.AutoCAD.Underlay
 
             if(m_IncomingFile != null)
             {
-                UnderlayFileInfo fileInfo = null;
-                fileInfo = new UnderlayFileInfo(m_IncomingFile,
+                UnderlayFileInfo fileInfo = new UnderlayFileInfo(m_IncomingFile,
                                                 GetUniqueKey(m_IncomingFile, infos),
                                                 m_FileType,
                                                 sheets);

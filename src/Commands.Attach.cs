@@ -38,7 +38,7 @@ namespace Autodesk.AutoCAD.Underlay {
                 return false;
             }
 
-            using (D.UnderlayFile underlayFile = GetUnderlayHost(defType).GetFile(activeFileName, (String)null))
+            using (D.UnderlayFile underlayFile = GetUnderlayHost(defType).GetFile(activeFileName, null))
             {
                 foreach (UnderlayAttachDlgParameters param in result)
                 {
@@ -76,7 +76,7 @@ namespace Autodesk.AutoCAD.Underlay {
             ValidateFileType.FileType fileType = attachAll ? ValidateFileType.FileType.ekAll :
                                                              ValidateFileType.GetFileTypeFromExt(desc.DisplayName);
             String[] files = null;
-            short bOldValue = (short)A.GetSystemVariable("FILEDIA");
+            short oldFileDia = (short)A.GetSystemVariable("FILEDIA");
             try
             {
                 A.SetSystemVariable("FILEDIA", (short)0);
@@ -84,7 +84,7 @@ namespace Autodesk.AutoCAD.Underlay {
             }
             finally
             {
-                A.SetSystemVariable("FILEDIA", bOldValue);
+                A.SetSystemVariable("FILEDIA", oldFileDia);
             }
             if (files == null || files.Length == 0 || String.IsNullOrEmpty(files[0]))
             {

@@ -146,8 +146,8 @@ namespace Autodesk.AutoCAD.Underlay
                 SheetsSelectionStates[0] = true;
                 ShiftIndexStart = 0;
                 SelectedCount = 1;
-                Rows = SheetCount / 3;
-                Columns = (SheetCount > 2) ? 3 : SheetCount;
+                Rows = SheetCount / LBSizeColumnsCount;
+                Columns = (SheetCount > 2) ? LBSizeColumnsCount : SheetCount;
 
                 if (ShowMode == ShowModes.ekText)
                 {

@@ -8,10 +8,10 @@ namespace Autodesk.AutoCAD.Underlay
         public delegate void SubClassWndProcEventHandler(ref Message m);
         public event SubClassWndProcEventHandler SubClassedWndProc;
         public bool IsSubClassed = false;
-        public SubClassWnd(IntPtr Handle, bool _SubClass)
+        public SubClassWnd(IntPtr handle, bool subClass)
         {
-            AssignHandle(Handle);
-            IsSubClassed = _SubClass;
+            AssignHandle(handle);
+            IsSubClassed = subClass;
         }
 
         protected override void WndProc(ref Message m)

@@ -113,11 +113,11 @@ namespace Autodesk.AutoCAD.Underlay
         #region overrides
         public IntPtr GetDropDownHandle(ComboBox comboBox)
         {
-            COMBOBOXINFO combobxInfo = new COMBOBOXINFO();
-            combobxInfo.cbSize = Marshal.SizeOf(combobxInfo);
-            if (GetComboBoxInfo(comboBox.Handle, ref combobxInfo))
+            COMBOBOXINFO comboBoxInfo = new COMBOBOXINFO();
+            comboBoxInfo.cbSize = Marshal.SizeOf(comboBoxInfo);
+            if (GetComboBoxInfo(comboBox.Handle, ref comboBoxInfo))
             {
-                return combobxInfo.hwndList;
+                return comboBoxInfo.hwndList;
             }
             return IntPtr.Zero;
         }

@@ -56,8 +56,7 @@ namespace Autodesk.AutoCAD.Underlay
             m_referenceType = referenceType;
             m_displayName = displayName;
 
-            string extFilterString = LocalResources.GetString(filterStringId);
-            m_fileFilter = extFilterString;
+            m_fileFilter = LocalResources.GetString(filterStringId);
         }
 
         //**********************************************************
