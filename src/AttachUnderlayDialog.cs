@@ -727,7 +727,7 @@ namespace Autodesk.AutoCAD.Underlay
                     enumSettings |= UnderlayAttachDlgSettings.AttachDlgStyle.InsertCheck;
 
                 if(checkBoxSpecifyRotation.Checked)
-                    enumSettings |= UnderlayAttachDlgSettings.AttachDlgStyle.RotatCheck;
+                    enumSettings |= UnderlayAttachDlgSettings.AttachDlgStyle.RotationCheck;
 
                 if(m_bDisableFileCtrls)
                     enumSettings |= UnderlayAttachDlgSettings.AttachDlgStyle.DisableFileCtrl;

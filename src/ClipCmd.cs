@@ -14,15 +14,15 @@ namespace Autodesk.AutoCAD.Underlay
     {
         UnderlayReference m_Ref;
         Editor m_ed = Application.DocumentManager.MdiActiveDocument.Editor;
-        string m_underlayExtension;
+        string m_underlayTypeName;
 
         public ClipCmd()
         {
         }
 
-        public void Execute(ObjectId id, String underlayExtension)
+        public void Execute(ObjectId id, String underlayTypeName)
         {
-            m_underlayExtension = underlayExtension;
+            m_underlayTypeName = underlayTypeName;
 
             using (Transaction trans = Application.DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction())
             {
@@ -53,7 +53,7 @@ namespace Autodesk.AutoCAD.Underlay
 
         void ShowMainPrompt()
         {
-            PromptKeywordOptions pkOpts = new PromptKeywordOptions("\n" + string.Format(CultureInfo.CurrentCulture, LocalResources.GetString("IDS_CLIP_MAINPROMPT"), m_underlayExtension), "ON OFF DELETE NEW");
+            PromptKeywordOptions pkOpts = new PromptKeywordOptions("\n" + string.Format(CultureInfo.CurrentCulture, LocalResources.GetString("IDS_CLIP_MAINPROMPT"), m_underlayTypeName), "ON OFF DELETE NEW");
             pkOpts.Keywords.Default = "NEW";
             PromptResult pr = m_ed.GetKeywords(pkOpts);
             if (pr.Status == PromptStatus.OK)

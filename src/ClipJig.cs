@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.Underlay
     {
         ClipJigState        m_state;
         ArrayList           m_points = new ArrayList();
-        Point2d             m_curPoint = new Point2d(0, 0);
+        Point2d             m_curPoint = Point2d.Origin;
 
         Plane               m_plane;
         Point2d             m_LL;

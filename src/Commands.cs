@@ -206,7 +206,6 @@ namespace Autodesk.AutoCAD.Underlay {
 
         private static D.ObjectId[] GetSelection(bool bAllowMultiple, string prompt, Type refType, bool checkAll)
         {
-            D.ObjectId[] ids = null;
             if (!bAllowMultiple)
             {
                 D.ObjectId id = GetSingleSelection(prompt, refType, checkAll);
@@ -229,14 +228,11 @@ namespace Autodesk.AutoCAD.Underlay {
                                                        new TypedValue( (int)DxfCode.Start, R.RXObject.GetClass(refType).DxfName)
                                                     });
 
-            PromptSelectionResult psr = null;
-
-            psr = ed.GetSelection(pso, selFilter);
+            PromptSelectionResult psr = ed.GetSelection(pso, selFilter);
 
             if (psr.Status == PromptStatus.OK)
             {
-                ids = psr.Value.GetObjectIds();
-                return ids;
+                return psr.Value.GetObjectIds();
             }
 
             return new D.ObjectId[] { ObjectId.Null };
@@ -501,13 +497,13 @@ namespace Autodesk.AutoCAD.Underlay {
                         break;
 
                     case "MONOCHROME":
-                        PromptKeywordOptions promptOptions1 = new PromptKeywordOptions("\n" + 
+                        PromptKeywordOptions monochromeOptions = new PromptKeywordOptions("\n" + 
                             LocalResources.GetString("IDS_MONOCHROMEPROMPT"),
                             "YES " // on
                             + "NO"); // off
-                        promptOptions1.Keywords.Default = defaultMonochrome;
+                        monochromeOptions.Keywords.Default = defaultMonochrome;
 
-                        PromptResult monochromeRes = ed.GetKeywords(promptOptions1);
+                        PromptResult monochromeRes = ed.GetKeywords(monochromeOptions);
 
                         if (monochromeRes.Status != PromptStatus.OK)
                         {
@@ -611,13 +607,13 @@ namespace Autodesk.AutoCAD.Underlay {
                 {
                     return false;
                 }
-                using (Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.CreateSubKey(dlgKey))
+                using (Autodesk.AutoCAD.Runtime.RegistryKey regKey = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.CreateSubKey(dlgKey))
                 {
-                    if (hkFile == null)
+                    if (regKey == null)
                     {
                         return false;
                     }
-                    hkFile.SetValue(property, newValue);
+                    regKey.SetValue(property, newValue);
                     return true;
                 }
             }
@@ -638,13 +634,13 @@ namespace Autodesk.AutoCAD.Underlay {
                 {
                     return null;
                 }
-                using (Autodesk.AutoCAD.Runtime.RegistryKey hkFile = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.OpenSubKey(dlgKey))
+                using (Autodesk.AutoCAD.Runtime.RegistryKey regKey = Autodesk.AutoCAD.Runtime.Registry.CurrentUser.OpenSubKey(dlgKey))
                 {
-                    if (hkFile == null)
+                    if (regKey == null)
                     {
                         return null;
                     } 
-                    return hkFile.GetValue(property);
+                    return regKey.GetValue(property);
                 }
             }
             catch (System.Exception) 
@@ -681,7 +677,7 @@ namespace Autodesk.AutoCAD.Underlay {
         /// If user hit cancel button in the dialog, the return value is null.</returns>
         public static String[] SelectFileDialog(bool bSupportAllType, ref ValidateFileType.FileType initialFileType)
         {
-            String[] psr = null;
+            String[] files = null;
             String[] acceptedExtLst = null;
             try
             {
@@ -780,7 +776,7 @@ namespace Autodesk.AutoCAD.Underlay {
                 bool loopDialog = true;
                 do
                 {
-                    psr = AttachUtil.GetOpenFilesResult(pofo, acceptedExtLst);
+                    files = AttachUtil.GetOpenFilesResult(pofo, acceptedExtLst);
 
                     if (bSupportAllType)
                     {
@@ -789,12 +785,12 @@ namespace Autodesk.AutoCAD.Underlay {
 
                     // Click cancel or close button
 
-                    if (psr == null || psr.Length == 0)
+                    if (files == null || files.Length == 0)
                     {
                         return null;
                     }
 
-                    if (ValidateFileType.CheckFileExtType(psr[0], CurrentCmdFileType))
+                    if (ValidateFileType.CheckFileExtType(files[0], CurrentCmdFileType))
                     {
                         break;
                     }
@@ -806,9 +802,9 @@ namespace Autodesk.AutoCAD.Underlay {
                     }
                 } while (loopDialog);
 
-                if (psr != null && psr.Length != 0 && !String.IsNullOrEmpty(psr[0]))
+                if (files != null && files.Length != 0 && !String.IsNullOrEmpty(files[0]))
                 {
-                    m_BrowserInitDirectory = Path.GetDirectoryName(psr[0]);
+                    m_BrowserInitDirectory = Path.GetDirectoryName(files[0]);
 
                     if (bSupportAllType)
                     {
@@ -838,7 +834,7 @@ namespace Autodesk.AutoCAD.Underlay {
                     //updated the initialFileType
                     initialFileType = CurrentCmdFileType;
 
-                    return psr;
+                    return files;
                 }
                 else // user hit cancel
                 {
@@ -1134,14 +1130,14 @@ namespace Autodesk.AutoCAD.Underlay {
         {
             try
             {
-                string[] psr = null;
+                string[] files = null;
                 do
                 {
-                    psr = Commands.SelectFileDialog(true, ref fileType);
+                    files = Commands.SelectFileDialog(true, ref fileType);
                     // update initial file type from the return of function which
                     // retreives the setting from the dialog registry.
-                } while (psr != null && 
-                        false == Commands.DispatchAttach(psr, fileType));
+                } while (files != null && 
+                        false == Commands.DispatchAttach(files, fileType));
             }
             catch (System.Exception)
             {
@@ -1211,8 +1207,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetClipSelection(m_DwfFileDesc.ReferenceType, false)[0];
             if (id != D.ObjectId.Null)
             {
-                ClipCmd myObj = new ClipCmd();
-                myObj.Execute(id, m_DwfFileDesc.DisplayName);
+                ClipCmd clipCmd = new ClipCmd();
+                clipCmd.Execute(id, m_DwfFileDesc.DisplayName);
             }
         }
 
@@ -1235,8 +1231,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetLayersSelection(m_DwfFileDesc.ReferenceType)[0];
             if (id != D.ObjectId.Null)
             {
-                LayersCmd myObj = new LayersCmd();
-                myObj.Execute(id, ValidateFileType.FileType.ekDwf);
+                LayersCmd layersCmd = new LayersCmd();
+                layersCmd.Execute(id, ValidateFileType.FileType.ekDwf);
             }
         }
 
@@ -1317,8 +1313,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetClipSelection(m_DgnFileDesc.ReferenceType, false)[0];
             if (id != D.ObjectId.Null)
             {
-                ClipCmd myObj = new ClipCmd();
-                myObj.Execute(id, m_DgnFileDesc.DisplayName);
+                ClipCmd clipCmd = new ClipCmd();
+                clipCmd.Execute(id, m_DgnFileDesc.DisplayName);
             }
         }
 
@@ -1341,8 +1337,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetLayersSelection(m_DgnFileDesc.ReferenceType)[0];
             if (id != D.ObjectId.Null)
             {
-                LayersCmd myObj = new LayersCmd();
-                myObj.Execute(id, ValidateFileType.FileType.ekDgn);
+                LayersCmd layersCmd = new LayersCmd();
+                layersCmd.Execute(id, ValidateFileType.FileType.ekDgn);
             }
         }
 
@@ -1435,8 +1431,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetClipSelection(m_PdfFileDesc.ReferenceType, false)[0];
             if (id != D.ObjectId.Null)
             {
-                ClipCmd myObj = new ClipCmd();
-                myObj.Execute(id, m_PdfFileDesc.DisplayName);
+                ClipCmd clipCmd = new ClipCmd();
+                clipCmd.Execute(id, m_PdfFileDesc.DisplayName);
             }
         }
 
@@ -1446,8 +1442,8 @@ namespace Autodesk.AutoCAD.Underlay {
         public static void ULayers()
         {
             D.ObjectId id = GetSingleSelected();
-            LayersCmd myObj = new LayersCmd();
-            myObj.Execute(id, ValidateFileType.FileType.ekAll);
+            LayersCmd layersCmd = new LayersCmd();
+            layersCmd.Execute(id, ValidateFileType.FileType.ekAll);
         }
 
         [CommandMethod("AcUnderlayCommands", "CLIP", "CLIP",
@@ -1467,18 +1463,18 @@ namespace Autodesk.AutoCAD.Underlay {
 
                 if (refType == m_DwfFileDesc.ReferenceType)
                 {
-                    ClipCmd myObj = new ClipCmd();
-                    myObj.Execute(id, m_DwfFileDesc.DisplayName);
+                    ClipCmd clipCmd = new ClipCmd();
+                    clipCmd.Execute(id, m_DwfFileDesc.DisplayName);
                 }
                 else if (refType == m_DgnFileDesc.ReferenceType)
                 {
-                    ClipCmd myObj = new ClipCmd();
-                    myObj.Execute(id, m_DgnFileDesc.DisplayName);
+                    ClipCmd clipCmd = new ClipCmd();
+                    clipCmd.Execute(id, m_DgnFileDesc.DisplayName);
                 }
                 else if (refType == m_PdfFileDesc.ReferenceType)
                 {
-                    ClipCmd myObj = new ClipCmd();
-                    myObj.Execute(id, m_PdfFileDesc.DisplayName);
+                    ClipCmd clipCmd = new ClipCmd();
+                    clipCmd.Execute(id, m_PdfFileDesc.DisplayName);
                 }
                 else if (refType == m_IsmFileDesc.ReferenceType)
                 {
@@ -1502,10 +1498,10 @@ namespace Autodesk.AutoCAD.Underlay {
                     if (vpId != ObjectId.Null) 
                     {
                         Type driverType = null;
-                        using (Transaction trr = A.DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction())
+                        using (Transaction tr = A.DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction())
                         {
-                            driverType = trr.GetObject(vpId, OpenMode.ForRead).GetType();
-                            trr.Commit();
+                            driverType = tr.GetObject(vpId, OpenMode.ForRead).GetType();
+                            tr.Commit();
                         }
                         if (driverType == m_VportFileDesc.ReferenceType)
                         {
@@ -1581,8 +1577,8 @@ namespace Autodesk.AutoCAD.Underlay {
             D.ObjectId id = GetLayersSelection(m_PdfFileDesc.ReferenceType)[0];
             if (id != D.ObjectId.Null)
             {
-                LayersCmd myObj = new LayersCmd();
-                myObj.Execute(id, ValidateFileType.FileType.ekPdf);
+                LayersCmd layersCmd = new LayersCmd();
+                layersCmd.Execute(id, ValidateFileType.FileType.ekPdf);
             }
         }
 

@@ -6,21 +6,21 @@ namespace Autodesk.AutoCAD.Underlay
     internal class LayerListView : Autodesk.AutoCAD.Internal.Forms.ExListView
     {
         private bool b_IsDragging;
-        private int _height = -1;
+        private int _headerHeight = -1;
 
         public int HeaderHeight
         {
             get
             {
-                if (_height < 0)
+                if (_headerHeight < 0)
                 {
-                    _height = 0;
+                    _headerHeight = 0;
                     if (Columns.Count > 0)
                     {
-                        _height = GetColumnHeaderRect(0).Height;
+                        _headerHeight = GetColumnHeaderRect(0).Height;
                     }
                 }
-                return _height;
+                return _headerHeight;
             }
         }
 
@@ -31,7 +31,7 @@ namespace Autodesk.AutoCAD.Underlay
             {
                 return rc;
             }
-            return new Rectangle(0, 0, 0, 0);
+            return Rectangle.Empty;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.Underlay
 
         public static void SetDlgSetting(bool promptInsertion, bool promptScale, bool promptRotation, 
                                         Point3d insertionPt, Scale3d scaleFactor, double rotationFactor, 
-                                        bool masterUnits, string savedfile)
+                                        bool masterUnits, string savedPath)
         {
             PromptInsertion = promptInsertion;
             PromptScale = promptScale;
@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.Underlay
             InsertionPoint = insertionPt;
             ScaleFactor = scaleFactor;
             RotationFactor = rotationFactor;
-            SavedPath = savedfile;
+            SavedPath = savedPath;
         }
 
         public  static bool PromptInsertion { get; private set; }

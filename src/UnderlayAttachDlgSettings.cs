@@ -44,14 +44,14 @@ namespace Autodesk.AutoCAD.Underlay
         {
             get
             {
-                return ((m_DlgStyleFlag & AttachDlgStyle.RotatCheck) != 0);
+                return ((m_DlgStyleFlag & AttachDlgStyle.RotationCheck) != 0);
             }
             set
             {
                 if (value)
-                    m_DlgStyleFlag |= AttachDlgStyle.RotatCheck;
+                    m_DlgStyleFlag |= AttachDlgStyle.RotationCheck;
                 else
-                    m_DlgStyleFlag &= ~AttachDlgStyle.RotatCheck;
+                    m_DlgStyleFlag &= ~AttachDlgStyle.RotationCheck;
             }
         }
 
@@ -78,7 +78,7 @@ namespace Autodesk.AutoCAD.Underlay
             }
             set
             {
-                if (value >= 0 && value <= 2)
+                if (value >= (int)AttachUnderlayDialog.PathTypes.NoPath && value <= (int)AttachUnderlayDialog.PathTypes.FullPath)
                 {
                     m_pathTypeIndex = value;
                 }
@@ -91,7 +91,7 @@ namespace Autodesk.AutoCAD.Underlay
             None = 0,
             ScaleCheck = 1 << 0,
             InsertCheck = 1 << 1,
-            RotatCheck = 1 << 2,
+            RotationCheck = 1 << 2,
             DisableFileCtrl = 1 << 3,
             ScaleAndInsertCheck = ScaleCheck | InsertCheck
         }

@@ -49,7 +49,7 @@ namespace Autodesk.AutoCAD.Underlay
 		private Autodesk.AutoCAD.Internal.Forms.ExColumnHeader layerStateColumnHeader;
 		private Autodesk.AutoCAD.Internal.Forms.ExColumnHeader layerNameColumnHeader;
 		private System.Windows.Forms.Label labelSelectUnderlay;
-		private System.Windows.Forms.Label labelRefName;
+		private System.Windows.Forms.Label labelFilterLayers;
 		private Autodesk.AutoCAD.Underlay.ToolTipComboBox comboBoxUnderlay;
 		private Autodesk.AutoCAD.Internal.SearchBox layerSearchBox;
 		private System.Windows.Forms.Label labelNoLayers;
@@ -266,7 +266,7 @@ namespace Autodesk.AutoCAD.Underlay
 				DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction();
 			m_helpProvider = new Internal.Forms.HelpProvider();
 
-			this.Text = string.Format(LocalResources.GetString("IDS_LAYERDIALOGTITLE"));
+			this.Text = LocalResources.GetString("IDS_LAYERDIALOGTITLE");
 			if (fileType != ValidateFileType.FileType.ekAll)
 			{
 				if (fileType == ValidateFileType.FileType.ekDgn)
@@ -615,7 +615,7 @@ namespace Autodesk.AutoCAD.Underlay
 						UnderlayLayerCollection layerCollection = m_curUnderlayRef.LayerCollection;
 
 						// Get the layer from the collection
-						int nLayerCount = 0;
+						int layerIndex = 0;
 						foreach (UnderlayLayer layer in layerCollection)
 						{
 							if (item.Name == layer.Name)
@@ -624,15 +624,15 @@ namespace Autodesk.AutoCAD.Underlay
 								newLayer.State = (e.NewValue == CheckState.Checked ?
 												  Autodesk.AutoCAD.DatabaseServices.UnderlayLayerState.On :
 												  Autodesk.AutoCAD.DatabaseServices.UnderlayLayerState.Off);
-								layerCollection[nLayerCount] = newLayer;
+								layerCollection[layerIndex] = newLayer;
 
-								m_curUnderlayRef.LayersChangeState[nLayerCount] = !m_curUnderlayRef.LayersChangeState[nLayerCount];
+								m_curUnderlayRef.LayersChangeState[layerIndex] = !m_curUnderlayRef.LayersChangeState[layerIndex];
 
 								m_curUnderlayRef.UnderlayRef.Draw();
 								Autodesk.AutoCAD.ApplicationServices.Core.Application.UpdateScreen();
 								break;
 							}
-							nLayerCount++;
+							layerIndex++;
 						}
 					}
 				}
@@ -783,7 +783,7 @@ namespace Autodesk.AutoCAD.Underlay
 			this.layerStateColumnHeader = new Autodesk.AutoCAD.Internal.Forms.ExColumnHeader();
 			this.layerNameColumnHeader = new Autodesk.AutoCAD.Internal.Forms.ExColumnHeader();
 			this.labelSelectUnderlay = new System.Windows.Forms.Label();
-			this.labelRefName = new System.Windows.Forms.Label();
+			this.labelFilterLayers = new System.Windows.Forms.Label();
 			this.comboBoxUnderlay = new Autodesk.AutoCAD.Underlay.ToolTipComboBox();
 			this.layerSearchBox = new Autodesk.AutoCAD.Internal.SearchBox();
 			this.labelNoLayers = new System.Windows.Forms.Label();
@@ -876,10 +876,10 @@ namespace Autodesk.AutoCAD.Underlay
 			resources.ApplyResources(this.labelSelectUnderlay, "labelSelectUnderlay");
 			this.labelSelectUnderlay.Name = "labelSelectUnderlay";
 			//
-			// labelRefName
+			// labelFilterLayers
 			//
-			resources.ApplyResources(this.labelRefName, "labelRefName");
-			this.labelRefName.Name = "labelRefName";
+			resources.ApplyResources(this.labelFilterLayers, "labelFilterLayers");
+			this.labelFilterLayers.Name = "labelFilterLayers";
 			//
 			// comboBoxUnderlay
 			//
@@ -916,7 +916,7 @@ namespace Autodesk.AutoCAD.Underlay
 			this.CancelButton = this.buttonCancel;
 			this.Controls.Add(this.comboBoxUnderlay);
 			this.Controls.Add(this.layerSearchBox);
-			this.Controls.Add(this.labelRefName);
+			this.Controls.Add(this.labelFilterLayers);
 			this.Controls.Add(this.labelSelectUnderlay);
 			this.Controls.Add(this.labelNoLayers);
 			this.Controls.Add(this.layerListView);
