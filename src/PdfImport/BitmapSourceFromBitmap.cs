@@ -20,11 +20,11 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
     {
       System.Drawing.Bitmap source = value as System.Drawing.Bitmap;
       if (source == null) return null;
-      IntPtr ip = IntPtr.Zero;
+      IntPtr hBitmap = IntPtr.Zero;
       try
       {
-        ip = source.GetHbitmap();
-        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty,
+        hBitmap = source.GetHbitmap();
+        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
           BitmapSizeOptions.FromEmptyOptions());
       }
       catch (Exception)
@@ -33,8 +33,8 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
       }
       finally
       {
-        if (ip != IntPtr.Zero)
-          DeleteObject(ip);
+        if (hBitmap != IntPtr.Zero)
+          DeleteObject(hBitmap);
       }
     }
 

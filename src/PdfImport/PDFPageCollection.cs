@@ -9,7 +9,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Aut = Autodesk.AutoCAD.Underlay.PdfServices;
 
 namespace Autodesk.AutoCAD.Underlay.PdfImport {
 
@@ -28,7 +27,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
         //
         public PdfPageCollection(IImportModel im, uint largeHeight, uint smallHeight) {
             m_importModel = im;
-            m_indexToPageMap = new Dictionary<uint, PdfPage>();
+            m_numberToPageMap = new Dictionary<uint, PdfPage>();
             m_largeHeight = largeHeight;
             m_smallHeight = smallHeight;
         }
@@ -37,7 +36,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
         #region Public interface
         //
         public bool GetPageByIndex(ref PdfPage pageFound, uint pageNumber) {
-            return m_indexToPageMap.TryGetValue(pageNumber, out pageFound);
+            return m_numberToPageMap.TryGetValue(pageNumber, out pageFound);
         }
 
         public void Reload() {
@@ -45,7 +44,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
             // writing into the new pages.
             Dispose();
             Clear();
-            m_indexToPageMap.Clear();
+            m_numberToPageMap.Clear();
             // Requests the page list with both thumbnail heights at zero. A zero result returns
             // with the collection and map empty and no tasks started.
             if (m_importModel.GetPages(this, GetSettings(ThumbnailType.None)) == 0) {
@@ -60,7 +59,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
                 page.LargeThumbnailStretch = System.Windows.Media.Stretch.None;
                 // Add throws on a repeated page number, so the pages returned by GetPages need
                 // unique numbers.
-                m_indexToPageMap.Add(page.PageNumber, page);
+                m_numberToPageMap.Add(page.PageNumber, page);
             }
             m_getSmallThumbnailTask = GetThumbnailsAsync(ThumbnailType.Small);
             m_getLargeThumbnailTask = GetThumbnailsAsync(ThumbnailType.Large);
@@ -79,7 +78,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
             };
         }
 
-        private Aut.IGetPdfPagesTask GetThumbnailsAsync(ThumbnailType type) {
+        private PdfServices.IGetPdfPagesTask GetThumbnailsAsync(ThumbnailType type) {
             // A zero height for the requested type means that size is not wanted, so no task
             // starts and its field stays null.
             if (!((type == ThumbnailType.Small && m_smallHeight > 0)
@@ -87,7 +86,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
                 return null;
             }
             //
-            Aut.IGetPdfPagesTask result = Aut.DwfMarkup.Host?.GetPdfPagesAsync(
+            PdfServices.IGetPdfPagesTask result = PdfServices.DwfMarkup.Host?.GetPdfPagesAsync(
                     m_importModel.Filename,
                     GetSettings(type));
             //
@@ -108,7 +107,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
         /// </summary>
         private void OnPageReady(PdfPage page) {
             if (page != null) {
-                if (m_indexToPageMap.TryGetValue(page.PageNumber, out PdfPage dest)) {
+                if (m_numberToPageMap.TryGetValue(page.PageNumber, out PdfPage dest)) {
                     if (page.SmallThumbnail != null) {
                         dest.SmallThumbnail = page.SmallThumbnail;
                         dest.SmallThumbnailStretch = System.Windows.Media.Stretch.Uniform;
@@ -140,7 +139,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
 
         #region Data
         //
-        private Dictionary<uint, PdfPage> m_indexToPageMap;
+        private Dictionary<uint, PdfPage> m_numberToPageMap;
         /// <summary>
         /// Thumbnail heights given at construction; a zero height turns that thumbnail size off.
         /// </summary>
@@ -149,8 +148,8 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
         private IImportModel m_importModel;
 
         // Outstanding thumbnail tasks, if any
-        private Aut.IGetPdfPagesTask m_getSmallThumbnailTask;
-        private Aut.IGetPdfPagesTask m_getLargeThumbnailTask;
+        private PdfServices.IGetPdfPagesTask m_getSmallThumbnailTask;
+        private PdfServices.IGetPdfPagesTask m_getLargeThumbnailTask;
         #endregion
     }
 }

@@ -51,8 +51,8 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
                 // Example: "A; B" splits into "A" and " B", which are trimmed to A and B. Empty
                 // pieces from doubled separators are skipped, and the first name whose binding
                 // update fails stops the loop and rejects the accept.
-                foreach (var nameItem_ in textBoxNames.Split(new char[] { ',', ';' })) {
-                    var nameItem = nameItem_.Trim();
+                foreach (var rawNameItem in textBoxNames.Split(new char[] { ',', ';' })) {
+                    var nameItem = rawNameItem.Trim();
                     if (nameItem.Length > 0) {
                         if (!Tools.UpdateSourceTextBoxByName(wnd, nameItem)) {
                             canAccept = false;

@@ -84,7 +84,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
 
         public double PageHeight {
             get {
-                // PDFPaperSizeTraits truncates this value to a whole number and compares it with
+                // PDFPaperSizeTraits rounds this value to a whole number and compares it with
                 // its sheet table.
                 return m_pageHeightProperty.Value;
             }
@@ -169,15 +169,15 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport {
         /// </summary>
         private void CommonInit() {
 
-            m_largeThumbnailProperty = new DataProperty<aBitmap>("LargeThumbnail", new System.Action<string>(NotifyPropertyChanged));
-            m_pageHeightProperty = new DataProperty<double>("PageHeight", new System.Action<string>(NotifyPropertyChanged));
-            m_pageLabelProperty = new DataProperty<string>("PageLabel", new System.Action<string>(NotifyPropertyChanged));
-            m_pageNumberProperty = new DataProperty<uint>("PageNumber", new System.Action<string>(NotifyPropertyChanged));
-            m_pageWidthProperty = new DataProperty<double>("PageWidth", new System.Action<string>(NotifyPropertyChanged));
-            m_rotationProperty = new DataProperty<double>("Rotation", new System.Action<string>(NotifyPropertyChanged));
-            m_scaleProperty = new DataProperty<double>("Scale", new System.Action<string>(NotifyPropertyChanged));
-            m_smallThumbnailProperty = new DataProperty<aBitmap>("SmallThumbnail", new System.Action<string>(NotifyPropertyChanged));
-            m_unitSizeProperty = new DataProperty<double>("UnitSize", new System.Action<string>(NotifyPropertyChanged));
+            m_largeThumbnailProperty = new DataProperty<aBitmap>("LargeThumbnail", NotifyPropertyChanged);
+            m_pageHeightProperty = new DataProperty<double>("PageHeight", NotifyPropertyChanged);
+            m_pageLabelProperty = new DataProperty<string>("PageLabel", NotifyPropertyChanged);
+            m_pageNumberProperty = new DataProperty<uint>("PageNumber", NotifyPropertyChanged);
+            m_pageWidthProperty = new DataProperty<double>("PageWidth", NotifyPropertyChanged);
+            m_rotationProperty = new DataProperty<double>("Rotation", NotifyPropertyChanged);
+            m_scaleProperty = new DataProperty<double>("Scale", NotifyPropertyChanged);
+            m_smallThumbnailProperty = new DataProperty<aBitmap>("SmallThumbnail", NotifyPropertyChanged);
+            m_unitSizeProperty = new DataProperty<double>("UnitSize", NotifyPropertyChanged);
         }
     }
 }

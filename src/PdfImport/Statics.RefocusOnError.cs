@@ -64,10 +64,10 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport
             TextBox tb,
             BindingExpression be)
         {
-            bool isFocusable = Tools.VerifyMessage(() => tb.Focus());
+            bool isFocusSet = Tools.VerifyMessage(() => tb.Focus());
             IInputElement focused = System.Windows.Input.Keyboard.Focus(tb);
             bool isFocused = Tools.VerifyMessage(() => focused == tb);
-            if (isFocusable & isFocused)
+            if (isFocusSet & isFocused)
             {
                 be.UpdateTarget();
                 tb.SelectAll();

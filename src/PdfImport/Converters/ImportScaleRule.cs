@@ -12,9 +12,9 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport.Converters
             String description = null;
             try
             {
-                Double cv = Convert.ToDouble(value);
-                isValid = cv > 0.0;
-                description = String.Format("ImportScaleRule: Value={0} IsValid={1}", cv, isValid.ToString());
+                Double scale = Convert.ToDouble(value);
+                isValid = scale > 0.0;
+                description = String.Format("ImportScaleRule: Value={0} IsValid={1}", scale, isValid.ToString());
             }
             catch (Exception ex)
             {

@@ -15,11 +15,11 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport.Converters
                 PdfPage page = values[0] as PdfPage;
                 if (page != null)
                 {
-                    String format = values[1] as String; // unmetric
-                    if (format != null)
+                    String imperialFormat = values[1] as String;
+                    if (imperialFormat != null)
                     {
-                        String description = values[2] as String;
-                        if (description != null)
+                        String metricFormat = values[2] as String;
+                        if (metricFormat != null)
                         {
                             Double scale = 1.0;
                             String paperSize = String.Empty;
@@ -27,10 +27,10 @@ namespace Autodesk.AutoCAD.Underlay.PdfImport.Converters
                             PDFPaperSizeTraits.GetPaperSizeTraits(out isMetric, out scale, out paperSize, page);
                             Double yLength = page.PageHeight * scale;
                             Double xLength = page.PageWidth * scale;
-                            String unmetric = String.Format(isMetric ? description : format, xLength, yLength);
+                            String sizeText = String.Format(isMetric ? metricFormat : imperialFormat, xLength, yLength);
                             result = string.IsNullOrEmpty(paperSize)
-                                ? unmetric
-                                : string.Format("{0} ({1})", paperSize, unmetric);
+                                ? sizeText
+                                : string.Format("{0} ({1})", paperSize, sizeText);
                         }
                     }
                 }    

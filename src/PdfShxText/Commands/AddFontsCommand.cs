@@ -73,11 +73,11 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
                 return;
             }
             int defsCount = settingsModel.FontDefinitions.Count;
-            int intVal = (int)args.Parameter;
+            int insertIndex = (int)args.Parameter;
             // With an empty list any integer index passes. Otherwise the index must be below
             // defsCount, so with three definitions indexes 0 to 2 pass and 3 returns without
             // adding anything.
-            if (defsCount > 0 && !Tools.Verify(() => intVal < defsCount))
+            if (defsCount > 0 && !Tools.Verify(() => insertIndex < defsCount))
             {
                 return;
             }
@@ -98,21 +98,21 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
             // about encountered problems with some of the files that were
             // added.
             FontDefinitionsAddResults results = new FontDefinitionsAddResults();
-            settingsModel.FontDefinitionsAdd(results, sortedPathnames, intVal, true);
+            settingsModel.FontDefinitionsAdd(results, sortedPathnames, insertIndex, true);
 
             // logically inserted -- MUST make sure that the view reflects
             // the model changes!
-            PdfShxTextSettingsDialog dlg2 = window as PdfShxTextSettingsDialog;
+            PdfShxTextSettingsDialog settingsDialog = window as PdfShxTextSettingsDialog;
             // The selection and check-box steps below need the concrete dialog; any other window
             // stops here, after the model has already been changed.
-            if (!Tools.Verify(() => dlg2 != null))
+            if (!Tools.Verify(() => settingsDialog != null))
             {
                 return;
             }
 
             // make sure that there's always a selected item -- 
             // assuming there are items to select
-            var lv = dlg2.FontListView;
+            var lv = settingsDialog.FontListView;
             if (settingsModel.FontDefinitions.Count > 0
                 && lv.SelectedItems.Count == 0)
             {
@@ -124,7 +124,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
             // We may have changed the check status back in the model.
             // However, the UI doesn't always manifest those changes.  For that
             // reason, we call our special workaround to force the view update.
-            dlg2.ForceFontListViewCheckBoxesUpdateTarget();
+            settingsDialog.ForceFontListViewCheckBoxesUpdateTarget();
 
             // Runs last, so the alert appears after the list already shows the added definitions.
             handleFailures(results);
@@ -174,8 +174,8 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
         private Autodesk.AutoCAD.Windows.OpenFileDialog createOpenFileDialog(
             object sender, ISettingsModel settingsModel)
         {
-            string resultKey = "AddFontsOpenFileDialogTitle";
-            string title = resultKey;
+            string titleResourceKey = "AddFontsOpenFileDialogTitle";
+            string title = titleResourceKey;
             FrameworkElement el = null;
             if (Tools.GetAs(ref el, sender))
             {
@@ -189,7 +189,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
                 }
                 if (title == null)
                 {
-                    title = resultKey;
+                    title = titleResourceKey;
                 }
             }
             string defaultPathname = settingsModel.ProductFontsFolder();

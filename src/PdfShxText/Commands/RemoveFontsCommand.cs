@@ -44,7 +44,7 @@ namespace Autodesk.AutoCAD.Underlay.PdfShxText.Commands
             }
             // get parameters
             IFontDefinition[] fds;
-            if (!Tools.GetArrayFromObjCollection(out fds, (object)args.Parameter))
+            if (!Tools.GetArrayFromObjCollection(out fds, args.Parameter))
             {
                 // Returns before touching the model when the parameter cannot be turned into an
                 // array.
