@@ -99,7 +99,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             if (!s_variables.ContainsKey(name))
                 throw new Runtime.Exception(ErrorStatus.InvalidInput);
-            s_variables[name] = value is string ? value : (object)Convert.ToInt16(value);
+            s_variables[name] = value is string ? value : Convert.ToInt16(value);
         }
 
         internal static void SetTitled(bool titled) => s_variables["DWGTITLED"] = (short)(titled ? 1 : 0);

@@ -38,7 +38,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 case UnitsValue.Centimeters: return 0.01;
                 case UnitsValue.Meters: return 1.0;
                 case UnitsValue.Kilometers: return 1000.0;
-                default: return 1.0; // unitless counts as the other unit
+                default: return 1.0;
             }
         }
 

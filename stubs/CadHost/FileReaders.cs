@@ -106,7 +106,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             int read;
             using (FileStream s = File.OpenRead(path)) read = s.Read(head, 0, head.Length);
             bool v7 = read >= 4 && (head[0] == 0x08 || head[0] == 0xC8) && head[1] == 0x09 && head[2] == 0xFE && head[3] == 0x02;
-            bool v8 = read == 8 && head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 });
+            bool v8 = read == head.Length && head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 });
             if (!v7 && !v8)
                 throw new Runtime.Exception(ErrorStatus.InvalidInput, "Not a DGN design file: " + path);
             return new List<UnderlayItem> { new UnderlayItem("Default", new Extents2d(0, 0, 10, 10), UnitsValue.Meters, UnitsValue.Millimeters, null) };

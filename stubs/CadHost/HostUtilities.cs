@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.Runtime
         public static DynamicLinker DynamicLinker { get; } = new DynamicLinker();
     }
 
-    // The modules that the stand-in host provides; the bind module loads on request.
+    // The modules that the stand-in host provides; the DGN and PDF modules start loaded, the others load on request.
     public sealed class DynamicLinker
     {
         private static readonly string[] s_provided = { "acdgnio.dbx", "AcPDFInterop.dll", "AcXrefEsw.arx", "acismobj.dbx" };
@@ -69,7 +69,7 @@ namespace Autodesk.AutoCAD.Internal
         {
             byte[] head = new byte[4];
             using (FileStream fs = File.OpenRead(fileName))
-                return fs.Read(head, 0, 4) == 4 && Encoding.ASCII.GetString(head) == "AC10";
+                return fs.Read(head, 0, head.Length) == head.Length && Encoding.ASCII.GetString(head) == "AC10";
         }
 
         public static void LoadISM() => SystemObjects.DynamicLinker.LoadModule("acismobj.dbx", false, false);
@@ -128,10 +128,10 @@ namespace Autodesk.AutoCAD.Internal
 
         public static void ImageClip(ObjectId id) => HandOver("IMAGECLIP", new[] { id });
         public static void ImageAdjust(ObjectId[] ids) => HandOver("IMAGEADJUST", ids);
-        public static void XClip() => HandOver("XCLIP", Implied());
-        public static void VPClip() => HandOver("VPCLIP", Implied());
+        public static void XClip() => HandOver("XCLIP", ImpliedSelectionIds());
+        public static void VPClip() => HandOver("VPCLIP", ImpliedSelectionIds());
 
-        private static ObjectId[] Implied()
+        private static ObjectId[] ImpliedSelectionIds()
         {
             PromptSelectionResult r = Application.DocumentManager.MdiActiveDocument.Editor.SelectImplied();
             return r.Status == PromptStatus.OK ? r.Value.GetObjectIds() : new ObjectId[0];
@@ -166,11 +166,11 @@ namespace Autodesk.AutoCAD.Internal
             {
                 if (char.IsDigit(a[i]) && char.IsDigit(b[j]))
                 {
-                    int si = i, sj = j;
+                    int startA = i, startB = j;
                     while (i < a.Length && char.IsDigit(a[i])) i++;
                     while (j < b.Length && char.IsDigit(b[j])) j++;
-                    string da = a.Substring(si, i - si).TrimStart('0'), db = b.Substring(sj, j - sj).TrimStart('0');
-                    int c = da.Length != db.Length ? da.Length.CompareTo(db.Length) : string.CompareOrdinal(da, db);
+                    string digitsA = a.Substring(startA, i - startA).TrimStart('0'), digitsB = b.Substring(startB, j - startB).TrimStart('0');
+                    int c = digitsA.Length != digitsB.Length ? digitsA.Length.CompareTo(digitsB.Length) : string.CompareOrdinal(digitsA, digitsB);
                     if (c != 0)
                         return c;
                 }

@@ -123,9 +123,9 @@ namespace CadHost
             Editor.Write("\n");
         }
 
-        private static string F(double v) => Math.Round(v, 6).ToString("0.######", CultureInfo.InvariantCulture);
-        private static string F(Point3d p) => "(" + F(p.X) + "," + F(p.Y) + "," + F(p.Z) + ")";
-        private static string F(Point2d p) => "(" + F(p.X) + "," + F(p.Y) + ")";
+        private static string Format(double v) => Math.Round(v, 6).ToString("0.######", CultureInfo.InvariantCulture);
+        private static string Format(Point3d p) => "(" + Format(p.X) + "," + Format(p.Y) + "," + Format(p.Z) + ")";
+        private static string Format(Point2d p) => "(" + Format(p.X) + "," + Format(p.Y) + ")";
         private static string YesNo(bool b) => b ? "Yes" : "No";
 
         // Each entity of the current space, then the underlay definitions kept in the named-objects dictionary.
@@ -167,24 +167,24 @@ namespace CadHost
                     Editor.Write("  Definition: \"" + r.Name + "\"  Handle = " + (def == null ? "none" : def.Handle.ToString()) + "\n");
                     if (def != null)
                         Editor.Write("  File: " + def.SourceFileName + "\n  " + ItemLabel(def) + ": " + def.ItemName + "\n");
-                    Editor.Write("  Position: " + F(r.Position) + "\n  Scale: (" + F(r.ScaleFactors.X) + "," + F(r.ScaleFactors.Y) + "," + F(r.ScaleFactors.Z) + ")\n");
-                    Editor.Write("  Rotation: " + F(r.Rotation * 180.0 / Math.PI) + "\n");
+                    Editor.Write("  Position: " + Format(r.Position) + "\n  Scale: (" + Format(r.ScaleFactors.X) + "," + Format(r.ScaleFactors.Y) + "," + Format(r.ScaleFactors.Z) + ")\n");
+                    Editor.Write("  Rotation: " + Format(r.Rotation * 180.0 / Math.PI) + "\n");
                     Editor.Write("  Fade: " + r.Fade + "  Contrast: " + r.Contrast + "  Monochrome: " + YesNo(r.Monochrome) + "\n");
                     Point2d[] clip = r.GetClipBoundary();
-                    Editor.Write("  Clip boundary: " + (clip.Length == 0 ? "none" : string.Join(" ", clip.Select(F)))
+                    Editor.Write("  Clip boundary: " + (clip.Length == 0 ? "none" : string.Join(" ", clip.Select(Format)))
                                  + "  Clipped: " + YesNo(r.IsClipped) + "  Inverted: " + YesNo(r.IsClipInverted) + "\n");
                     UnderlayLayerCollection layers = r.UnderlayLayerCollection;
                     if (layers.Count > 0)
                         Editor.Write("  Layers: " + string.Join("  ", layers.Cast<UnderlayLayer>().Select(l => l.Name + "=" + l.State)) + "\n");
                     break;
                 case BlockReference b:
-                    Editor.Write("  Position: " + F(b.Position) + "\n");
+                    Editor.Write("  Position: " + Format(b.Position) + "\n");
                     break;
                 case RasterImage image:
                     Editor.Write("  File: " + (image.ImageDefId.IsNull ? "" : ((RasterImageDef)tr.GetObject(image.ImageDefId, OpenMode.ForRead)).SourceFileName) + "\n");
                     break;
                 case Polyline p:
-                    Editor.Write("  Vertices: " + string.Join(" ", Enumerable.Range(0, p.NumberOfVertices).Select(i => F(p.GetPoint2dAt(i)))) + "  Closed: " + YesNo(p.Closed) + "\n");
+                    Editor.Write("  Vertices: " + string.Join(" ", Enumerable.Range(0, p.NumberOfVertices).Select(i => Format(p.GetPoint2dAt(i)))) + "  Closed: " + YesNo(p.Closed) + "\n");
                     break;
                 case PointCloudEx pc:
                     Editor.Write("  File: " + pc.FileName + "\n");

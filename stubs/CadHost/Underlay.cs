@@ -17,7 +17,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static UnderlayHost DwfHost { get; } = new FileHost(FileReaders.ReadDwf);
         public static UnderlayHost DgnDocHost { get; } = new FileHost(FileReaders.ReadDgn);
 
-        /// <summary>Reads the file's items: FileNotFound when it is missing, InvalidInput when it can't be read.</summary>
+        /// <summary>Reads the file's items: FileNotFound when it is missing, PasswordRequired when it is encrypted, InvalidInput when it can't be read.</summary>
         public abstract UnderlayFile GetFile(string fullPath, string password);
 
         sealed class FileHost : UnderlayHost
@@ -251,7 +251,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        /// <summary>The clip boundary in underlay coordinates: two points are the corners of a rectangle; null removes it.</summary>
+        /// <summary>The clip boundary in underlay coordinates: two points are the corners of a rectangle; empty when there is none.</summary>
         public Point2d[] GetClipBoundary() => (Point2d[])clip.Clone();
 
         public void SetClipBoundary(Point2d[] boundary)
@@ -301,14 +301,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 for (int j = i + 2; j < n; j++)
                 {
                     if (i == 0 && j == n - 1) continue; // neighbours through the closing segment
-                    if (Cross(p[i], p[(i + 1) % n], p[j], p[(j + 1) % n])) return true;
+                    if (SegmentsCross(p[i], p[(i + 1) % n], p[j], p[(j + 1) % n])) return true;
                 }
             return false;
         }
 
         static double Side(Point2d a, Point2d b, Point2d c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
 
-        static bool Cross(Point2d a, Point2d b, Point2d c, Point2d d)
+        static bool SegmentsCross(Point2d a, Point2d b, Point2d c, Point2d d)
         {
             double d1 = Side(c, d, a), d2 = Side(c, d, b), d3 = Side(a, b, c), d4 = Side(a, b, d);
             return ((d1 > 0 && d2 < 0) || (d1 < 0 && d2 > 0)) && ((d3 > 0 && d4 < 0) || (d3 < 0 && d4 > 0));

@@ -133,7 +133,7 @@ namespace Autodesk.Windows.Forms
 
 namespace Autodesk.Internal.Windows
 {
-    // A tooltip shown beside the control it was set for.
+    // A tooltip shown at the mouse pointer, over the control it was set for.
     public class ControlToolTip
     {
         private readonly ToolTip m_tip = new ToolTip();
